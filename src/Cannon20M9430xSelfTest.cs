@@ -1,11 +1,9 @@
 using System;
 using System.ComponentModel;
-using Agilent.CalTest.Modules.M9430xSelfTest.BaseClasses;
 using Agilent.CalTest.Modules.M9430xSelfTest;
 using Agilent.CalTest.Modules.M9430xSelfTest.Utilities;
 using System.Threading;
 using System.Collections.Generic;
-using Agilent.CalTest.Modules.M9430xSelfTest.Measurement;
 using Agilent.CalTest.ModuleCommon;
 using Agilent.TMFramework.ComponentModel;
 using Agilent.Apa.MfgTools.MfgUtils;

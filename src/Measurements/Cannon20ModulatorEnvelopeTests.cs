@@ -20,6 +20,7 @@ using Agilent.TMFramework.ComponentModel.Interfaces;
 using Agilent.CalTest.ModuleCommon.Services.MBO;
 using System.Windows.Forms;
 using System.Linq;
+using MfgUtils = Agilent.Apa.MfgTools.MfgUtils;
 
 namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 {

@@ -21,6 +21,7 @@ using Agilent.CalTest.ModuleCommon.Services.MBO;
 using System.Windows.Forms;
 
 using Agilent.TMFramework.SequenceEditor;
+using MfgUtils = Agilent.Apa.MfgTools.MfgUtils;
 
 namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 {

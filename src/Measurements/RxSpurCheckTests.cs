@@ -9,7 +9,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     using Agilent.CalTest.Common.Drivers;
     using Agilent.CalTest.Common.Utilities;
     using Agilent.CalTest.Common.Deployment;
-    using Agilent.CalTest.Modules.M9430xSelfTest.Tests;
 
 
     using Agilent.SAFaultDetectives.TestLib;

@@ -1,0 +1,32 @@
+// Stand-in for namespaces of the executive's libraries that the module imports but takes no type
+// from; each holds one empty marker type so that it exists.
+namespace Agilent.CalTest.Common.Deployment { internal static class NamespaceMarker { } }
+namespace Agilent.CalTest.Common.Test { internal static class NamespaceMarker { } }
+namespace Agilent.CalTest.Common.Utilities { internal static class NamespaceMarker { } }
+namespace Agilent.CalTest.Common.Utility { internal static class NamespaceMarker { } }
+namespace Agilent.CalTest.ModuleCommon.Algorithms.TestLimitService { internal static class NamespaceMarker { } }
+namespace Agilent.CalTest.ModuleCommon.Cells { internal static class NamespaceMarker { } }
+namespace Agilent.CalTest.ModuleCommon.Services.MBO { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.ComponentModel { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.DataAcquisitionProgram { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.Drivers.Standalone { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.Drivers.Interfaces.PowerProTrait { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.DutDrivers.Interfaces { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.DutDrivers.MBO.Interfaces { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.MeasurementDrivers.Interfaces.FrequencyConvertorTrait { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.MeasurementDrivers.MBO.Interfaces { internal static class NamespaceMarker { } }
+namespace Agilent.Etms.MeasurementDrivers.MBO.Standalone { internal static class NamespaceMarker { } }
+namespace Agilent.TMDeveloper.ComponentModel.Common { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.AbortExceptions { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.Common { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.ComponentModel.Interfaces { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.ExceptionHandling { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.Framework.Drivers { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.MeasurementLab.Algorithms.TestData { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.MeasurementServices { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.MeasurementTree { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.SequenceEditor { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.SubModuleServices { internal static class NamespaceMarker { } }
+namespace Agilent.TMFramework.UI { internal static class NamespaceMarker { } }
+namespace Agilent.TestLib.PluginManager { internal static class NamespaceMarker { } }
+namespace Agilent.TestMethods.ComponentModel { internal static class NamespaceMarker { } }
