@@ -131,7 +131,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest
                 // bStop is never set to true, so this outer loop runs exactly once.
                 do
                 {
-                    Status = PrimaryOutcome.Measuring;
+                    Status = PrimaryOutcome.Pass;
                     bStop = false;
                     SetProgressBarTotalSteps(dataPoints.Count);
                     sCSVString = string.Format("{0,-10}{1,-10}{2,-10}{3,-10}{4,-10}{5,-10}{6,-10}| {7}", "Transmit", "Receive", "Frequency", "Amplitude", "SpursFreq", "SpursAmpl", "IsNearBySpur", "TestResult  LL        UL           Result");
@@ -271,12 +271,11 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest
 
                                     double dPeakAmplitude = readIQAnalyzerMarkerAmplitude("dBm");
 
-                                    // The reference and its offset are replaced only when the
-                                    // upper view peaks above the carrier reading. dReceiveAmpl_dBm
-                                    // still holds the lower view's peak.
-                                    if (dPeakAmplitude > dFreqMaxAmpl_dBm)
+                                    // The spur and its offset are replaced when the upper view
+                                    // peaks above the lower view, so the larger peak is the spur.
+                                    if (dPeakAmplitude > dReceiveAmpl_dBm)
                                     {
-                                        dFreqMaxAmpl_dBm = dPeakAmplitude;
+                                        dReceiveAmpl_dBm = dPeakAmplitude;
                                         dSpursFreqOffset_Hz = readIQAnalyzerMarkerFrequency("Hz") - (dfreq * 1e6);                                            
                                     }
                                     // The result is the spur level minus the reference, so a more

@@ -16,7 +16,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 {
     /// <summary>
     /// Algorithm 3400 runs the loopback against absolute limits from the XML table; subclasses 3407
-    /// and 1406 reuse UserRun in Read and Store modes.
+    /// and 3406 reuse UserRun in Read and Store modes.
     /// </summary>
     [DesignerCategory("Code")] // required for designer support
     [CalTestAlgorithm(3400, "Loopback External Test", OperationTypeEnum.Verification, OperationRecoverTypeEnum.Abort)]
@@ -162,9 +162,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
             do
             {
-                // Status only moves from Skip to Fail or Aborted. If no rows run, the result stays
-                // Skip.
-                Status = PrimaryOutcome.Skip;
+                // Status only moves from Pass to Fail or Aborted. If no rows run, the result stays
+                // Pass.
+                Status = PrimaryOutcome.Pass;
                 retry = false;
                 i = 0;
 
@@ -456,7 +456,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     }
 
     [DesignerCategory("Code")] // required for designer support
-    [CalTestAlgorithm(1406, "Loopback External Test Store", OperationTypeEnum.Verification, OperationRecoverTypeEnum.Abort)]
+    [CalTestAlgorithm(3406, "Loopback External Test Store", OperationTypeEnum.Verification, OperationRecoverTypeEnum.Abort)]
     public class Cannon20LoopbackExternalTestsStore : Cannon20LoopbackExternalTests
     {
         public Cannon20LoopbackExternalTestsStore()

@@ -342,7 +342,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
     [CalTestAlgorithmAttribute(2906, "Limiting Amp Check Store", OperationTypeEnum.Both, OperationRecoverTypeEnum.None)]
     [System.ComponentModel.DesignerCategory("Code")]
-    public class Cannon20LimitingAmpTestsStore : LimitingAmpTests
+    public class Cannon20LimitingAmpTestsStore : Cannon20LimitingAmpTests
     {
         /// <summary>
         /// The component object constructor

@@ -142,8 +142,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Utilities
         private List<string> mFields10 = new List<string> { "Area", "ARB", "Detection Node", "Lower Limits", "Upper Limits", "Frequency", "PADB Test Name", "PADB Y Axis Label", "Units", "Skip Status"};
         private List<string> mFields11 = new List<string> { "Area", "Loopback Mode", "Mode", "Frequency", "ATT1", "ATT2", "ATT3X", "ATT5", "ATT6", "AMP7", "Lower Limits", "Upper Limits", "Units", "Skip Status", "Lower Delta Limit", "Upper Delta Limit"};
         /// <summary>
-        /// This list ends with "NF" and "Mix". mFields21 and mFields32 stop at "Upper Delta Limit",
-        /// so the two LoopbackExternalTest tables do not share a field set across the folders.
+        /// This list ends with "NF" and "Mix", as does mFields21. mFields32 stops at "Upper Delta
+        /// Limit", so the two LoopbackExternalTest tables do not share a field set across the folders.
         /// </summary>
         private List<string> mFields12 = new List<string> { "TransmitPort", "ReceivePort", "Frequency(MHz)", "Lower Limits", "Upper Limits", "Units", "ARB File Path", "ARB File Name", "IQOffset(MHz)", "Lower Delta Limit", "Upper Delta Limit", "NF", "Mix"};
         private List<string> mFields13 = new List<string> { "ReceivePort", "Frequency(MHz)", "Lower Limits", "Upper Limits", "Units" };
@@ -159,7 +159,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Utilities
         private List<string> mFields18 = new List<string> { "Freq(MHz)", "ATT1(dB)", "ATT2(dB)", "ATT3(dB)", "ATT4(dB)", "ATT5(dB)", "ATT6(dB)", "AMP7(bool)", "AMP9(bool)", "DAC Scaling" };
         private List<string> mFields19 = new List<string> { "Freq(MHz)", "ATT1(dB)", "ATT2(dB)", "ATT3(dB)", "ATT4(dB)", "ATT5(dB)", "ATT6(dB)", "AMP7(bool)", "AMP9(bool)", "DAC Scaling" };
         private List<string> mFields20 = new List<string> { "Freq(MHz)", "ATT1(dB)", "ATT2(dB)", "ATT3(dB)", "ATT4(dB)", "ATT5(dB)", "ATT6(dB)", "AMP7(bool)", "AMP9(bool)", "DAC Scaling" };
-        private List<string> mFields21 = new List<string> { "TransmitPort", "ReceivePort", "Frequency(MHz)", "Lower Limits", "Upper Limits", "Units", "ARB File Path", "ARB File Name", "IQOffset(MHz)", "Lower Delta Limit", "Upper Delta Limit" };
+        private List<string> mFields21 = new List<string> { "TransmitPort", "ReceivePort", "Frequency(MHz)", "Lower Limits", "Upper Limits", "Units", "ARB File Path", "ARB File Name", "IQOffset(MHz)", "Lower Delta Limit", "Upper Delta Limit", "NF", "Mix" };
         private List<string> mFields22 = new List<string> { "Area", "Loopback Mode", "Point Mode", "Frequency", "Source Level", "Lower Limits", "Upper Limits", "Units", "Skip Status", "Lower Delta Limit", "Upper Delta Limit" };
 
 

@@ -1,0 +1,69 @@
+using System.Linq;
+using Agilent.CalTest.Modules.M9430xSelfTest.Measurements;
+using Agilent.TMFramework.ComponentModel;
+using Start;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The mended slips: each test failed before its mend.</summary>
+    public class MendTests
+    {
+        [Fact]
+        public void LoopbackExternalJobsReadNfAndMixFromThe4FDTable()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Set("Model", "M9431A");
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(1400));
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(1406));
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(1407));
+                Assert.StartsWith("2;3;2500.00", bench.Status.Conditions[1].Name);
+            }
+        }
+
+        [Fact]
+        public void Cannon20LimitingAmpStoreWritesTheBaselineItsReadComparesWith()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Edit("SelfTestCannon20/LimAmpCHK.csv", "2000,-20", "2000,-17");
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(2906));
+                Assert.Equal(8, bench.Status.Conditions[1].Value);
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(2907));
+            }
+        }
+
+        [Fact]
+        public void Cannon20LoopbackExternalStoreIsOperation3406()
+        {
+            Assert.Equal(typeof(LoopbackExternalTestsStore), Executive.FindAlgorithm(1406));
+            Assert.Equal(typeof(Cannon20LoopbackExternalTestsStore), Executive.FindAlgorithm(3406));
+        }
+
+        [Fact]
+        public void Cannon20TxSpurKeepsTheLargerSideWindowPeakAsTheNearSpur()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Set("SpurOffsetMHz", "0.000125");
+                bench.Set("SpurBelowCarrier", "40");
+                Assert.Equal(PrimaryOutcome.Failed, bench.Run(3600));
+                Assert.Equal(-40, bench.Status.Conditions[1].Value, 6);
+                Assert.Equal(PrimaryOutcome.Fail, bench.Run(1600));
+                Assert.Equal(-40, bench.Status.Conditions[1].Value, 6);
+            }
+        }
+
+        [Fact]
+        public void Cannon20TxSpurAndLoopbackExternalPassWhenEveryRowPasses()
+        {
+            using (Bench bench = new Bench())
+            {
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(3600));
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(3400));
+                Assert.True(bench.Status.Conditions.All(c => c.Value >= c.LowerLimit && c.Value <= c.UpperLimit));
+            }
+        }
+    }
+}
