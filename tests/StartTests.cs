@@ -3,6 +3,7 @@ using System.Linq;
 using Agilent.CalTest.Modules.M9430xSelfTest.Measurements;
 using Agilent.SAFaultDetectives.TestLib;
 using Agilent.TMFramework.ComponentModel;
+using Start;
 using Xunit;
 
 namespace Tests
@@ -38,6 +39,12 @@ namespace Tests
         {
             using (Bench bench = new Bench())
                 Assert.Equal(PrimaryOutcome.Pass, bench.Run(401));
+        }
+
+        [Fact]
+        public void AnUnknownOperationNumberIsSaidSoWithANonZeroExit()
+        {
+            Assert.Equal(1, Program.Main(new[] { "1234" }));
         }
     }
 }
