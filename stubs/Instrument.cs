@@ -138,9 +138,9 @@ namespace Agilent.Etms.DutDrivers.MBO.Standalone
     {
         private readonly Dictionary<string, string> mSettings = new Dictionary<string, string>();
         public readonly Queue<string> Errors = new Queue<string>();
-        public readonly Dictionary<string, double> Latches = new Dictionary<string, double>();
-        public readonly Dictionary<string, List<double>> CalArrays = new Dictionary<string, List<double>>();
-        public readonly List<string> Commands = new List<string>();
+        internal readonly Dictionary<string, double> Latches = new Dictionary<string, double>();
+        internal readonly Dictionary<string, List<double>> CalArrays = new Dictionary<string, List<double>>();
+        internal readonly List<string> Commands = new List<string>();
         public readonly M9430xSource Source = new M9430xSource { Frequency_MHz = 1000, Amplitude_dBm = -10, RFState = true };
         public readonly M9430xAnalyzer Analyzer;
         private double mSpan_MHz = 10, mMarkerFrequency_Hz, mMarkerAmplitude_dBm;

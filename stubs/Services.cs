@@ -86,7 +86,7 @@ namespace Agilent.CalTest.Common.GraphControl
     /// <summary>Keeps each curve's points and prints a line when a curve is plotted.</summary>
     public class GraphingService
     {
-        public readonly Dictionary<IXYCurveProperties, List<double[]>> Curves = new Dictionary<IXYCurveProperties, List<double[]>>();
+        private readonly Dictionary<IXYCurveProperties, List<double[]>> Curves = new Dictionary<IXYCurveProperties, List<double[]>>();
 
         public IXYGraphProperties GetGraphProperties()
         {

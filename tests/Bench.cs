@@ -46,13 +46,15 @@ namespace Tests
             get { return Status.Conditions.Select(c => c.Name + "=" + c.Value).ToArray(); }
         }
 
-        /// <summary>Sets (or adds) one key of the instrument's settings.</summary>
-        public void Set(string key, string value)
+        /// <summary>Sets (or adds) keys of the instrument's settings: "key=value;key=value".</summary>
+        public void Set(string settings)
         {
             string path = Path.Combine(Folder, "instrument.ini");
-            List<string> lines = File.ReadAllLines(path).Where(l => !l.StartsWith(key + "=")).ToList();
-            lines.Add(key + "=" + value);
-            File.WriteAllLines(path, lines);
+            foreach (string setting in settings.Split(';'))
+            {
+                string key = setting.Split('=')[0] + "=";
+                File.WriteAllLines(path, File.ReadAllLines(path).Where(l => !l.StartsWith(key)).Concat(new[] { setting }));
+            }
         }
 
         /// <summary>Replaces text in a table and rebuilds the XML tables.</summary>

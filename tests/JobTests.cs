@@ -64,7 +64,7 @@ namespace Tests
         {
             using (Bench bench = new Bench())
             {
-                bench.Set(setting.Split('=')[0], setting.Split('=')[1]);
+                bench.Set(setting);
                 Assert.Equal(outcome, bench.Run(operation));
                 Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
             }
@@ -101,15 +101,14 @@ namespace Tests
         [InlineData(3206, "Saturation=-15", PrimaryOutcome.Fail)]
         [InlineData(1306, "Saturation=-15", PrimaryOutcome.Failed)]
         [InlineData(3306, "Saturation=-15", PrimaryOutcome.Failed)]
-        [InlineData(1406, "SpurBelowCarrier=-5", PrimaryOutcome.Fail)]
-        [InlineData(3406, "SpurBelowCarrier=-5", PrimaryOutcome.Fail)]
+        [InlineData(1406, "SpurOffsetMHz=0;SpurBelowCarrier=-5", PrimaryOutcome.Fail)]
+        [InlineData(3406, "SpurOffsetMHz=0;SpurBelowCarrier=-5", PrimaryOutcome.Fail)]
         public void ReadFailsWhenAReadingHasMovedPastADeltaLimitSinceStore(int store, string setting, PrimaryOutcome outcome)
         {
             using (Bench bench = new Bench())
             {
                 bench.Run(store);
-                bench.Set(setting.Split('=')[0], setting.Split('=')[1]);
-                if (setting.StartsWith("SpurBelowCarrier")) bench.Set("SpurOffsetMHz", "0");
+                bench.Set(setting);
                 Assert.Equal(outcome, bench.Run(store + 1));
                 Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
             }

@@ -14,7 +14,7 @@ namespace Tests
         {
             using (Bench bench = new Bench())
             {
-                bench.Set("Model", "M9431A");
+                bench.Set("Model=M9431A");
                 Assert.Equal(PrimaryOutcome.Pass, bench.Run(1400));
                 Assert.Equal(PrimaryOutcome.Pass, bench.Run(1406));
                 Assert.Equal(PrimaryOutcome.Pass, bench.Run(1407));
@@ -46,8 +46,7 @@ namespace Tests
         {
             using (Bench bench = new Bench())
             {
-                bench.Set("SpurOffsetMHz", "0.000125");
-                bench.Set("SpurBelowCarrier", "40");
+                bench.Set("SpurOffsetMHz=0.000125;SpurBelowCarrier=40");
                 Assert.Equal(PrimaryOutcome.Failed, bench.Run(3600));
                 Assert.Equal(-40, bench.Status.Conditions[1].Value, 6);
                 Assert.Equal(PrimaryOutcome.Fail, bench.Run(1600));

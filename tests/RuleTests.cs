@@ -42,7 +42,7 @@ namespace Tests
         {
             using (Bench bench = new Bench())
             {
-                bench.Set("Model", "M9431A");
+                bench.Set("Model=M9431A");
                 foreach (int operation in new[] { 1300, 3300 })
                 {
                     Assert.Equal(PrimaryOutcome.Passed, bench.Run(operation));
