@@ -36,6 +36,13 @@ namespace Tests
             }
         }
 
+        /// <summary>The job ends in the outcome and reports at least one condition outside its limits.</summary>
+        private static void AssertFails(Bench bench, int operation, PrimaryOutcome outcome)
+        {
+            Assert.Equal(outcome, bench.Run(operation));
+            Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
+        }
+
         /// <summary>One reading of the instrument, or one limit of a table, put outside its limits.</summary>
         [Theory]
         [InlineData(100, "Abus.Source_RF_DET=0.9", PrimaryOutcome.Fail)]
@@ -65,8 +72,7 @@ namespace Tests
             using (Bench bench = new Bench())
             {
                 bench.Set(setting);
-                Assert.Equal(outcome, bench.Run(operation));
-                Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
+                AssertFails(bench, operation, outcome);
             }
         }
 
@@ -84,8 +90,7 @@ namespace Tests
             using (Bench bench = new Bench())
             {
                 bench.Edit(table, row, edited);
-                Assert.Equal(outcome, bench.Run(operation));
-                Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
+                AssertFails(bench, operation, outcome);
             }
         }
 
@@ -109,8 +114,7 @@ namespace Tests
             {
                 bench.Run(store);
                 bench.Set(setting);
-                Assert.Equal(outcome, bench.Run(store + 1));
-                Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
+                AssertFails(bench, store + 1, outcome);
             }
         }
     }
