@@ -1,4 +1,5 @@
 using System.Linq;
+using Agilent.CalTest.ModuleCommon;
 using Agilent.TMFramework.ComponentModel;
 using Xunit;
 
@@ -36,11 +37,13 @@ namespace Tests
             }
         }
 
-        /// <summary>The job ends in the outcome and reports at least one condition outside its limits.</summary>
+        private static readonly CalTestStatusEnum[] Failing = { CalTestStatusEnum.Fail, CalTestStatusEnum.Failed, CalTestStatusEnum.Failure, CalTestStatusEnum.Error };
+
+        /// <summary>The job ends in the outcome and reports at least one condition outside its limits as failing.</summary>
         private static void AssertFails(Bench bench, int operation, PrimaryOutcome outcome)
         {
             Assert.Equal(outcome, bench.Run(operation));
-            Assert.Contains(bench.Status.Conditions, c => c.Value < c.LowerLimit || c.Value > c.UpperLimit);
+            Assert.Contains(bench.Status.Conditions, c => (c.Value < c.LowerLimit || c.Value > c.UpperLimit) && Failing.Contains(c.Status));
         }
 
         /// <summary>One reading of the instrument, or one limit of a table, put outside its limits.</summary>

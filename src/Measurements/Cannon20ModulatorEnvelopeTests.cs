@@ -156,7 +156,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                        Result,
                         UpperLimits,
                         LowerLimits,
-                       status ? CalTestStatusEnum.Passed : CalTestStatusEnum.Removed);
+                       status ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
                     #endregion report a measurement
                 }
                 #endregion Read all value from ECAL

@@ -180,7 +180,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                        ErrFreq,
                         ulERRFreq,
                         llERRFreq,
-                       status ? CalTestStatusEnum.Passed : CalTestStatusEnum.Removed);
+                       status ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
                     #endregion report a measurement
                 }
             }

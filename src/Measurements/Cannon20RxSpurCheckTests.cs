@@ -226,7 +226,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                    dSpecinaAmp,
                                     dUpperLimit,
                                     dLowerLimit,
-                                   status ? CalTestStatusEnum.Passed : CalTestStatusEnum.Removed);
+                                   status ? CalTestStatusEnum.Passed : CalTestStatusEnum.Failed);
                          #endregion report a measurement
 
                             if (AbortRequested) //abort

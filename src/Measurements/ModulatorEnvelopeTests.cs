@@ -147,10 +147,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 					// update part status field appropriately for overall status
 
 					bool testResult1 = MiscUtils.CheckLimits(actual, lowerLimits, upperLimits);
-					// An out-of-limit result is reported to the status service as Data; the
+					// An out-of-limit result is reported to the status service as Fail; the
 					// overall Fail comes from passFail.
 					this.StatusService.UpdateConditionStatus(this, sr_value, actual,
-						upperLimits, lowerLimits, testResult1 ? CalTestStatusEnum.Pass : CalTestStatusEnum.Data);
+						upperLimits, lowerLimits, testResult1 ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 				}
 			}
 

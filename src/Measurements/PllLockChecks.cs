@@ -175,7 +175,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 					// update part status field appropriately for overall status
 					bool testResult = MiscUtils.CheckLimits(errorfrequency, lowerLimits, upperLimits);
 					this.StatusService.UpdateConditionStatus(this, sr_value, errorfrequency,
-						upperLimits, lowerLimits, testResult ? CalTestStatusEnum.Pass : CalTestStatusEnum.Data);
+						upperLimits, lowerLimits, testResult ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
 				}
 			} //foreach (Dictionary<string, string> data in datapoints)
 
