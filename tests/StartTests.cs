@@ -41,6 +41,18 @@ namespace Tests
                 Assert.Equal(PrimaryOutcome.Pass, bench.Run(401));
         }
 
+        /// <summary>An instrument that cannot answer *IDN? (here: with no firmware setting) fails the dummy self-tests.</summary>
+        [Fact]
+        public void DummySelfTestsFailWhenTheIdentificationQueryThrows()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Set("Firmware");
+                Assert.Equal(PrimaryOutcome.Fail, bench.Run(401));
+                Assert.Equal(PrimaryOutcome.Fail, bench.Run(2401));
+            }
+        }
+
         [Fact]
         public void AnUnknownOperationNumberIsSaidSoWithANonZeroExit()
         {

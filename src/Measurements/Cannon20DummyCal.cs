@@ -122,13 +122,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 string retstring = mDut.ReadDevice();
                 String senttxt = "IDN string returned " + retstring;
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.CoarseSteps, senttxt);
+                Status = PrimaryOutcome.Pass;
             }
             catch
             {
                 Status = PrimaryOutcome.Fail;
             };
-
-            Status = PrimaryOutcome.Pass;
 
             return Status;
         }

@@ -88,15 +88,14 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 this.mDut.WriteDevice("*idn?");
                 string str = this.mDut.ReadDevice();
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.DutErrorOnly, "IDN string returned " + str);
+                Status = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Pass;
             }
             catch
             {
-                // This Fail is overwritten by the unconditional Pass below, so the method always
-                // returns Pass.
+                // A query that throws fails the self-test.
                 Status = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Fail;
             }
 
-            Status = Agilent.TMFramework.ComponentModel.PrimaryOutcome.Pass;
             return Status;
 		}
 		#endregion
