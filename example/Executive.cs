@@ -49,9 +49,12 @@ namespace Start
 
         /// <summary>
         /// Runs one algorithm with the working folder as the current folder, its tables in csv\ and
-        /// the instrument's settings in instrument.ini; returns its outcome.
+        /// the instrument's settings in instrument.ini; returns its outcome. setProperties, if given,
+        /// sets the algorithm's user-defined properties before it runs, as the executive's property
+        /// grid does.
         /// </summary>
-        public static PrimaryOutcome Run(int operationNumber, string workingFolder, StatusService status)
+        public static PrimaryOutcome Run(int operationNumber, string workingFolder, StatusService status,
+            Action<TmrMeasurementModule> setProperties = null)
         {
             Type algorithm = FindAlgorithm(operationNumber);
             if (algorithm == null) throw new ArgumentException("No algorithm has operation number " + operationNumber);
@@ -79,6 +82,7 @@ namespace Start
 
                 TmrMeasurementModule module = (TmrMeasurementModule)Activator.CreateInstance(algorithm, true);
                 container.Add(module);
+                if (setProperties != null) setProperties(module);
                 Console.WriteLine("Running {0} {1}", operationNumber, module.OperationName);
                 return module.Execute(null);
             }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Agilent.CalTest.Common.BaseTypes;
 using Agilent.TMFramework.ComponentModel;
 using Agilent.TMFramework.MeasurementLab.Measurements;
 using Start;
@@ -35,10 +36,10 @@ namespace Tests
             Assert.Equal(PrimaryOutcome.Pass, Run(10));
         }
 
-        public PrimaryOutcome Run(int operationNumber)
+        public PrimaryOutcome Run(int operationNumber, Action<TmrMeasurementModule> setProperties = null)
         {
             Status = new StatusService();
-            return Executive.Run(operationNumber, Folder, Status);
+            return Executive.Run(operationNumber, Folder, Status, setProperties);
         }
 
         public string[] Conditions

@@ -54,6 +54,19 @@ namespace Tests
             }
         }
 
+        /// <summary>A partial sweep that starts at the top grid point (3000 MHz) measures that point.</summary>
+        [Fact]
+        public void APartialExampleSweepFromTheTopGridPointMeasuresIt()
+        {
+            using (Bench bench = new Bench())
+            {
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(402, m => { ((ExampleCal)m).FullSelfTest = false; ((ExampleCal)m).StartFreq_MHz = 3000; }));
+                Assert.Equal("SOURCE OUTPUT POWER CORRECTION;3000", Assert.Single(bench.Status.Conditions).Name);
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(2402, m => { ((Cannon20ExampleCal)m).FullSelfTest = false; ((Cannon20ExampleCal)m).StartFreq_MHz = 3000; }));
+                Assert.Equal("SOURCE OUTPUT POWER CORRECTION;3000", Assert.Single(bench.Status.Conditions).Name);
+            }
+        }
+
         [Fact]
         public void Cannon20TxSpurAndLoopbackExternalPassWhenEveryRowPasses()
         {

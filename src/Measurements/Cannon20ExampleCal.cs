@@ -167,7 +167,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                                                             {
                                                                                 return freq > mStartFreq_Mhz * 1e6;
                                                                             });
-                if (start_freq_index > 0)
+                // With no grid point above the start, the sweep starts at the last point.
+                if (start_freq_index < 0)
+                    start_freq_index = mFrequencyIndices.Count - 1;
+                else if (start_freq_index > 0)
                     start_freq_index--;
                 // A stop of 25 MHz finds index 1 (20 MHz), which is stepped forward to index 2 (30
                 // MHz).

@@ -135,8 +135,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 					delegate(double freq) { return freq > (this.mStartFreq_Mhz*1e6); });
 				// Steps back one index so the range starts at the last point at or below the start
 				// frequency. Example: a start of 15 MHz first matches index 1 (20 MHz) and steps
-				// back to index 0 (10 MHz).
-				if (start > 0) start--;  // need SA table max < freq
+				// back to index 0 (10 MHz). With no point above the start, it is the last point.
+				if (start < 0) start = mFrequencyIndices.Count - 1;
+				else if (start > 0) start--;  // need SA table max < freq
 	
 				stop = mFrequencyIndices.FindLastIndex(
 					delegate(double freq) { return freq < (this.mStopFreq_Mhz*1e6); });
