@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using Agilent.CalTest.Modules.M9430xSelfTest.Measurements;
 using Agilent.TMFramework.ComponentModel;
 using Start;
@@ -64,6 +65,23 @@ namespace Tests
                 Assert.Equal("SOURCE OUTPUT POWER CORRECTION;3000", Assert.Single(bench.Status.Conditions).Name);
                 Assert.Equal(PrimaryOutcome.Pass, bench.Run(2402, m => { ((Cannon20ExampleCal)m).FullSelfTest = false; ((Cannon20ExampleCal)m).StartFreq_MHz = 3000; }));
                 Assert.Equal("SOURCE OUTPUT POWER CORRECTION;3000", Assert.Single(bench.Status.Conditions).Name);
+            }
+        }
+
+        /// <summary>A PLL row whose shadow copy stays busy fails after a bounded wait instead of hanging.</summary>
+        [Fact]
+        public void APllRowWhoseShadowCopyStaysBusyFailsInsteadOfHanging()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Set("Latch.Source Status-SlugShadowBusy=1");
+                foreach (int operation in new[] { 200, 2200 })
+                {
+                    Task<PrimaryOutcome> run = Task.Run(() => bench.Run(operation));
+                    Assert.True(run.Wait(30000), operation + " hangs");
+                    Assert.Equal(PrimaryOutcome.Fail, run.Result);
+                    Assert.Equal(new[] { 1000.0, 0.0 }, bench.Status.Conditions.Select(c => c.Value));
+                }
             }
         }
 

@@ -111,6 +111,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                         // Five points evenly spaced from start to stop inclusive; e.g. 1000 to
                         // 2000 MHz gives 1000, 1250, 1500, 1750, 2000.
                         freqSet = StartFreq + i * (StopFreq - StartFreq) * 0.25;
+                        int iPolls = 0;
 
                         //Setup source here
                         if (Area.StartsWith("DC"))
@@ -120,13 +121,13 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                             #region wait for language command complete
                             // Kick a register read and poll every 10 ms until the shadow copy is
                             // no longer busy, so the lock latch read below reflects the new
-                            // frequency. There is no timeout.
+                            // frequency. After one second a copy still busy counts as unlocked.
                             Dut.WriteLatch("Receiver Command2-SlugRegRead", 0x1);
                             do
                             {
                                 Wait(10);
                             }
-                            while (Dut.ReadLatch("Receiver Status-SlugShadowBusy") == 1);
+                            while (Dut.ReadLatch("Receiver Status-SlugShadowBusy") == 1 && ++iPolls < 100);
                             #endregion wait for language command complete
                         }
                         else
@@ -139,14 +140,14 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                             {
                                 Wait(10);
                             }
-                            while (Dut.ReadLatch("Source Status-SlugShadowBusy") == 1);
+                            while (Dut.ReadLatch("Source Status-SlugShadowBusy") == 1 && ++iPolls < 100);
                             #endregion wait for language command complete
                         }
                         Dut.OperationComplete();
                         double ReadData = Dut.ReadLatch(DetectionNode);
                         PLLTest = true;
                         // Any non-zero value in the detection latch counts as unlocked.
-                        if (ReadData != 0)
+                        if (ReadData != 0 || iPolls == 100)
                         {
                             PLLTest = false;
                         }

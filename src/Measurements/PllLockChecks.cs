@@ -115,6 +115,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 						// Steps through five evenly spaced frequencies, both ends included.
 						// Example: 1000 to 2000 MHz gives 1000, 1250, 1500, 1750 and 2000.
 						start = startfreq + i * (stopfreq - startfreq) * 0.25;
+						int polls = 0;
 						// Areas whose name starts with "DC" tune the analyzer and read the
 						// receiver registers; all other areas use the source.
 						if (area.StartsWith("DC"))
@@ -124,13 +125,13 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
 							Dut.WriteLatch("Receiver Command2-SlugRegRead", 1);
 
-							// Polls every 10 ms until the shadow register read is no longer busy.
-							// There is no timeout, so a busy flag that stays set blocks here.
+							// Polls every 10 ms until the shadow register read is no longer busy, for
+							// at most one second; a read still busy then counts as a lock failure.
 							do
 							{
 								Wait(10);
 							}
-							while (Dut.ReadLatch("Receiver Status-SlugShadowBusy") == 1);
+							while (Dut.ReadLatch("Receiver Status-SlugShadowBusy") == 1 && ++polls < 100);
 						}
 						else
 						{
@@ -141,7 +142,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 							{
 								Wait(10);
 							}
-							while  (Dut.ReadLatch("Source Status-SlugShadowBusy") == 1);
+							while  (Dut.ReadLatch("Source Status-SlugShadowBusy") == 1 && ++polls < 100);
 						}
 
 						Dut.OperationComplete(); 
@@ -150,7 +151,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 						// and the sweep stops at the first one.
 						store = Dut.ReadLatch(node);
 
-						delstatus = (store == 0) ? true : false;
+						delstatus = (store == 0 && polls < 100) ? true : false;
 
 						if (delstatus == false)
 						{
