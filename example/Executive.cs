@@ -51,10 +51,10 @@ namespace Start
         /// Runs one algorithm with the working folder as the current folder, its tables in csv\ and
         /// the instrument's settings in instrument.ini; returns its outcome. setProperties, if given,
         /// sets the algorithm's user-defined properties before it runs, as the executive's property
-        /// grid does.
+        /// grid does; vars are the arguments the sequencer hands to UserRun.
         /// </summary>
         public static PrimaryOutcome Run(int operationNumber, string workingFolder, StatusService status,
-            Action<TmrMeasurementModule> setProperties = null)
+            Action<TmrMeasurementModule> setProperties = null, object[] vars = null)
         {
             Type algorithm = FindAlgorithm(operationNumber);
             if (algorithm == null) throw new ArgumentException("No algorithm has operation number " + operationNumber);
@@ -84,7 +84,7 @@ namespace Start
                 container.Add(module);
                 if (setProperties != null) setProperties(module);
                 Console.WriteLine("Running {0} {1}", operationNumber, module.OperationName);
-                return module.Execute(null);
+                return module.Execute(vars);
             }
         }
     }

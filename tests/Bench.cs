@@ -36,10 +36,10 @@ namespace Tests
             Assert.Equal(PrimaryOutcome.Pass, Run(10));
         }
 
-        public PrimaryOutcome Run(int operationNumber, Action<TmrMeasurementModule> setProperties = null)
+        public PrimaryOutcome Run(int operationNumber, Action<TmrMeasurementModule> setProperties = null, object[] vars = null)
         {
             Status = new StatusService();
-            return Executive.Run(operationNumber, Folder, Status, setProperties);
+            return Executive.Run(operationNumber, Folder, Status, setProperties, vars);
         }
 
         public string[] Conditions

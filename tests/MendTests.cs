@@ -85,6 +85,22 @@ namespace Tests
             }
         }
 
+        /// <summary>A mode other than Read or Store from the sequencer runs the plain limit check.</summary>
+        [Fact]
+        public void AnEmptyRunModeRunsThePlainLimitCheck()
+        {
+            using (Bench bench = new Bench())
+            {
+                foreach (int operation in new[] { 500, 900, 1150, 1200, 1300, 1400, 2500, 2900, 3150, 3200, 3300, 3400 })
+                {
+                    PrimaryOutcome plain = bench.Run(operation);
+                    string[] conditions = bench.Conditions;
+                    Assert.Equal(plain, bench.Run(operation, null, new object[] { "" }));
+                    Assert.Equal(conditions, bench.Conditions);
+                }
+            }
+        }
+
         [Fact]
         public void Cannon20TxSpurAndLoopbackExternalPassWhenEveryRowPasses()
         {

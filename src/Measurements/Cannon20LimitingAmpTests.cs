@@ -99,6 +99,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             string RWReadCalFile = null;
             if (vars != null)
                 RWReadCalFile = vars[0].ToString();
+            if (RWReadCalFile != "Read" && RWReadCalFile != "Store") RWReadCalFile = null;
             int ctr = 0;
             double deltaLevelcalDependant = 0;
             double temperature = 0;

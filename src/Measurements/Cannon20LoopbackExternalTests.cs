@@ -113,6 +113,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             {
                 TestOP = null;
             }
+            if (TestOP != "Read" && TestOP != "Store") TestOP = null;
 
             // Builds the assembly's own folder with a trailing backslash. For example,
             // C:\a\b\x.dll gives C:\a\b\.

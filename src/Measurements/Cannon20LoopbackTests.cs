@@ -183,6 +183,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 mode = vars[0].ToString();
             else
                 mode = null;
+            if (mode != "Read" && mode != "Store") mode = null;
 			int line_index = 0;
 			double delta = 0.0;
 			double curr_temp = 0.0;
@@ -683,6 +684,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 mode = vars[0].ToString();
             else
                 mode = null;
+            if (mode != "Read" && mode != "Store") mode = null;
 			int line_index = 0;
 			double delta = 0.0;
 			double curr_temp = 0.0;

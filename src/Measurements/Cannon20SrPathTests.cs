@@ -110,9 +110,11 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // step1 read CLI variables
             string runMode = null;
             // Only the first element of vars is used, and it is read only when vars is not null,
-            // so a null vars means plain verification with no file access.
+            // so a null vars, or a mode other than Read or Store, means plain verification with
+            // no file access.
             if(vars != null)
                 runMode = vars[0].ToString();
+            if (runMode != "Read" && runMode != "Store") runMode = null;
             // In Store mode the counter starts at 1, but it only matters in Read mode, where it
             // indexes the saved values.
             int calValueCounter = 0;

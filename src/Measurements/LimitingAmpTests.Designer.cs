@@ -102,6 +102,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // Read Variables Array
             string OpSetting;
             if (vars != null) OpSetting = vars[0].ToString(); else OpSetting = null;
+            if (OpSetting != "Read" && OpSetting != "Store") OpSetting = null;
 
 
             int count = 0;

@@ -95,6 +95,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
          string cv = null;
          if (vars != null)
             cv = vars[0].ToString();
+         if (cv != "Read" && cv != "Store") cv = null;
 
          // OK, Here is the Plan:
          //

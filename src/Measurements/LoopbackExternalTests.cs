@@ -188,6 +188,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             {
                 sMode = null;
             }
+            if (sMode != "Read" && sMode != "Store") sMode = null;
         #endregion
 
         #region read/create calibration datafile

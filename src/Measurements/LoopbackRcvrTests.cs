@@ -179,9 +179,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             //variables passed from inherited class
             double refLevelCorr = 999;
             // This is null for the plain limit test. The Read and Store subclasses pass "Read" or
-            // "Store" here, and any other value is handled like "Read".
+            // "Store" here, and any other value runs the plain limit test too.
             string readOrStore = null;
             if (vars != null) readOrStore = vars[0].ToString();
+            if (readOrStore != "Read" && readOrStore != "Store") readOrStore = null;
 
             Int32 limitsIndex = 0;      // start at beginning
             double deltaVal = 0;

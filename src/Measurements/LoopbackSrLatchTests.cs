@@ -83,6 +83,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             double refLevelCorr = 999;
             string readOrStore = null;
             if (vars != null) readOrStore = vars[0].ToString();
+            if (readOrStore != "Read" && readOrStore != "Store") readOrStore = null;
 
             Int32 limitsIndex = 0;      // start at beginning
             double deltaVal = 0;

@@ -103,6 +103,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 testMode = vars[0].ToString();
             else
                 testMode = null;
+            if (testMode != "Read" && testMode != "Store") testMode = null;
             int testCount = 0;
             double reference = 0;
             double delta = 0;
