@@ -340,15 +340,16 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest
                                     setIQAnalyzerMarkerToPeak();
 
 
-                                    double dSpursFreqOffset_Hz;
+                                    double dSpursFreqOffset_Hz = readIQAnalyzerMarkerFrequency("Hz");
                                     double dReceiveAmpl_dBm;
+                                    double dLastFreq_Hz;
 
                                     // The marker steps through successive peaks until one falls
-                                    // outside the carrier window. If none lies outside, the result
-                                    // depends on how the analyzer handles next-peak when no
-                                    // further peak exists.
+                                    // outside the carrier window. If none lies outside, the search
+                                    // stops where the marker no longer moves.
                                     do
                                     {
+                                        dLastFreq_Hz = dSpursFreqOffset_Hz;
                                         setIQAnalyzerMarkerToNextPeak();
 
                                         Dut.OperationComplete();
@@ -356,7 +357,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest
                                         dSpursFreqOffset_Hz = readIQAnalyzerMarkerFrequency("Hz");
                                         dReceiveAmpl_dBm = readIQAnalyzerMarkerAmplitude("dBm");
                                     }
-                                    while (bIncludeOffset(dfreq, dSpursFreqOffset_Hz, dAmplRefLevel, dFreqRefLevel));
+                                    while (dSpursFreqOffset_Hz != dLastFreq_Hz && bIncludeOffset(dfreq, dSpursFreqOffset_Hz, dAmplRefLevel, dFreqRefLevel));
 
 
                                     // The absolute marker frequency in Hz becomes an offset from

@@ -141,7 +141,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             string strLogMessage;
             int iTxPort, iRxPort;
             double dFreq, dLowerLimit, dUpperLimit, dSpursFreq, dAmplMinusOffsetFreq, dMeasAmpl, dAmpl;
-            double dAmplPlusOffsetFreq;
+            double dAmplPlusOffsetFreq, dLastSpursFreq;
             int iNearbySpur = -1;
             int iOldTxPort = -1, iOldRxPort = -1;
             // Spans in MHz: 0.5 MHz for the carrier, 0.2 MHz for each side window when a spur sits
@@ -387,19 +387,21 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                 //  Search the peak and exclude the IQOffset
                                 //
                                 setIQAnalyzerMarkerToPeak();
+                                dSpursFreq = readIQAnalyzerMarkerFrequency("Hz");
                                 // Steps through peaks in order, starting from the first one after
                                 // the maximum, and keeps the first peak outside ±2 MHz of the
-                                // carrier; if every peak is inside that band the loop does not
-                                // stop by itself.
+                                // carrier; if every peak is inside that band the search stops
+                                // where the marker no longer moves.
                                 do
                                 {
+                                    dLastSpursFreq = dSpursFreq;
                                     setIQAnalyzerMarkerToNextPeak();
                                     ((IInstrument)Dut).OperationComplete();
 
                                     dSpursFreq = readIQAnalyzerMarkerFrequency("Hz");
                                     dAmplMinusOffsetFreq = readIQAnalyzerMarkerAmplitude("dBm");
                                 }
-                                while (bIncludeOffset(dFreq, dSpursFreq, dlineup_IQOffsetFreq, dSPAN_TimeDomainGateWidth));    //if in the offset exclude range, find next peak
+                                while (dSpursFreq != dLastSpursFreq && bIncludeOffset(dFreq, dSpursFreq, dlineup_IQOffsetFreq, dSPAN_TimeDomainGateWidth));    //if in the offset exclude range, find next peak
 
                                 // Marker frequency converted from absolute Hz to an offset from
                                 // the carrier in Hz.
