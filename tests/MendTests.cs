@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Agilent.CalTest.Modules.M9430xSelfTest.Measurements;
@@ -98,6 +100,21 @@ namespace Tests
                     Assert.Equal(plain, bench.Run(operation, null, new object[] { "" }));
                     Assert.Equal(conditions, bench.Conditions);
                 }
+            }
+        }
+
+        /// <summary>A Store run that throws keeps the baseline of the last Store run.</summary>
+        [Fact]
+        public void AStoreRunThatThrowsKeepsTheLastBaseline()
+        {
+            using (Bench bench = new Bench())
+            {
+                Assert.Equal(PrimaryOutcome.Passed, bench.Run(3306));
+                string baseline = Path.Combine(bench.Folder, "csv", "SelfTestCalibrationValues_LoopbackDuplexPortTest1306_SN000001.csv");
+                string stored = File.ReadAllText(baseline);
+                bench.Edit("SelfTestCannon20/LoopbackDuplexTest.csv", "FD1", "FD9");
+                Assert.Throws<Exception>(() => bench.Run(3306));
+                Assert.Equal(stored, File.ReadAllText(baseline));
             }
         }
 

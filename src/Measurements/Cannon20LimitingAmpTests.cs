@@ -128,12 +128,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
             StreamReader tr = null;
             StreamWriter tw = null;
-            // StreamWriter overwrites any existing file at this path.
-            if (RWReadCalFile == "Store")
-                tw = new StreamWriter(CSVFilePath);
-
-            if (RWReadCalFile == "Read")
-                tr = new StreamReader(CSVFilePath);
             //create list values to store and sort all of measurment value
             List<double> calmeaslist = new List<double>();
 
@@ -154,8 +148,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             }
             else
             {
-                List<Dictionary<string, string>> csvdictList = M9430xUtils.ReadGenericCsvDatapoints(tr);
-                tr.Close();
+                List<Dictionary<string, string>> csvdictList;
+                using (tr = new StreamReader(CSVFilePath))
+                    csvdictList = M9430xUtils.ReadGenericCsvDatapoints(tr);
                 // The temperature is taken from the second data row, so the file needs at least
                 // two rows. The stored run wrote the same value on every row.
                 temperature = Convert.ToDouble(csvdictList[1]["Temperature"]);
@@ -301,6 +296,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     csvdictList.Add(csvdict);
                     step = step + 1;
                 }
+                // StreamWriter overwrites any existing file at this path; it is opened only now,
+                // so a run that throws keeps the last baseline.
+                tw = new StreamWriter(CSVFilePath);
                 WriteGenericCsvDatapoints(csvdictList, tw);
                 tw.Close();
             }

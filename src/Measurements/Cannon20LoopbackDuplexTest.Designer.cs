@@ -138,8 +138,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             StreamReader inputFile = null ; 
             StreamWriter inputStore = null;
 
-            if (OpSetting == "Store") inputStore = new StreamWriter(fileName);
-            if (OpSetting == "Read")  inputFile = new StreamReader(fileName);
 
             List<double> CalValues = new List<double>();
 
@@ -174,8 +172,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 else
                 {
                     // Read calibration file -- storing loopback results in a list 
-                    List<Dictionary<string, string>> CalibrationValues = M9430xUtils.ReadGenericCsvDatapoints(inputFile);
-                    inputFile.Close();
+                    List<Dictionary<string, string>> CalibrationValues;
+                    using (inputFile = new StreamReader(fileName))
+                        CalibrationValues = M9430xUtils.ReadGenericCsvDatapoints(inputFile);
 
                     mtemp = Convert.ToDouble(CalibrationValues[1]["Temperature"]);
                     // Read cal values and put in list
@@ -369,6 +368,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                         writeList.Add(newRecord);
                         point = point + 1;
                     }
+                    // The file is opened only now, so a run that throws keeps the last baseline.
+                    inputStore = new StreamWriter(fileName);
                     WriteGenericCsvDatapoints(writeList, inputStore);
                     inputStore.Close();
                 }

@@ -131,15 +131,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             string fileName = string.Format("{0}csv\\SelfTestCalibrationValues_LoopbackExternal1606_{1}.csv", csvfolder, modelserial[2]);
             System.IO.StreamReader csvRead = null;
             System.IO.StreamWriter csvWrite = null;
-            // Opening the writer here empties any existing baseline before anything is measured.
-            if (TestOP == "Store")
-            {
-                csvWrite = new System.IO.StreamWriter(fileName);
-            }
-            if (TestOP == "Read")
-            {
-                csvRead = new System.IO.StreamReader(fileName);
-            }
 
             int iter = 0;
             List<double> MeasuredValueList = new List<double>();
@@ -196,8 +187,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 else
                 {
                     // Read mode needs a baseline file from an earlier Store run on the same unit.
-                    List<Dictionary<String, String>> readcsv = M9430xUtils.ReadGenericCsvDatapoints(csvRead);
-                    csvRead.Close();
+                    List<Dictionary<String, String>> readcsv;
+                    using (csvRead = new System.IO.StreamReader(fileName))
+                        readcsv = M9430xUtils.ReadGenericCsvDatapoints(csvRead);
 
                     // The temperature is read from the second row, so the baseline must have at
                     // least two rows. Store mode writes the same temperature to every row.
@@ -407,9 +399,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                         writecsv.Add(liTempValues);
                         csv_iter += 1;
                     }
+                    // The writer is opened only now, so a run that throws keeps the last
+                    // baseline; closing it flushes the baseline to disk.
+                    csvWrite = new System.IO.StreamWriter(fileName);
                     WriteGenericCsvDatapoints(writecsv, csvWrite);
-                    // Closing the writer flushes the baseline to disk. If a measurement throws
-                    // before this point, the file is left empty.
                     csvWrite.Close();
                 }
             } while (repeat);

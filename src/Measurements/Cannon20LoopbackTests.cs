@@ -216,14 +216,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
 			#region test process
             
-            // Store opens the baseline file before any measurement runs, so an existing baseline
-            // for this unit is replaced even if the run is later aborted.
-            if (mode == "Store")
-                sw = new System.IO.StreamWriter(fullcsvpath);
-            // Read needs the baseline written by an earlier Store; the file is opened here, before
-            // any hardware is touched.
-            if (mode == "Read")
-                sr = new System.IO.StreamReader(fullcsvpath);
 
             List<double> RecalibrateValues = new List<double>();
             string dpFileSource = ConfigurationService.WorkingDirectory + "\\csv\\\\SelfTestCannon20\\LoopbackReceiverTest.xml";
@@ -251,8 +243,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 // Every row of the baseline becomes one expected value, in file order. The list
                 // then keeps growing with this run's readings, but only the stored rows are
                 // indexed.
-                List<Dictionary<string, string>> testPointsCalibration = M9430xUtils.ReadGenericCsvDatapoints(sr);
-                sr.Close();
+                List<Dictionary<string, string>> testPointsCalibration;
+                using (sr = new System.IO.StreamReader(fullcsvpath))
+                    testPointsCalibration = M9430xUtils.ReadGenericCsvDatapoints(sr);
                 // The temperature is taken from the second row, so the baseline must hold at least
                 // two rows; every row carries the same stored temperature.
                 curr_temp = Convert.ToDouble(testPointsCalibration[1]["Temperature"]);
@@ -428,6 +421,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     csvWriteOut.Add(currCase);
                     csvRowNumber++;
                 }
+                // The file is opened only now, so a run that throws keeps the last baseline.
+                sw = new System.IO.StreamWriter(fullcsvpath);
                 WriteGenericCsvDatapoints(csvWriteOut, sw);
                 sw.Close();
             }
@@ -714,10 +709,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
 			#region test process
             
-            if (mode == "Store")
-                sw = new System.IO.StreamWriter(fullcsvpath);
-            if (mode == "Read")
-                sr = new System.IO.StreamReader(fullcsvpath);
 
             List<double> RecalibrateValues = new List<double>();
             string dpFileSource = ConfigurationService.WorkingDirectory + "\\csv\\\\SelfTestCannon20\\LoopbackSourceTest_L.xml";
@@ -739,8 +730,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             }
             else
             {
-                List<Dictionary<string, string>> testPointsCalibration = M9430xUtils.ReadGenericCsvDatapoints(sr);
-                sr.Close();
+                List<Dictionary<string, string>> testPointsCalibration;
+                using (sr = new System.IO.StreamReader(fullcsvpath))
+                    testPointsCalibration = M9430xUtils.ReadGenericCsvDatapoints(sr);
                 // The baseline must hold at least two rows, since the temperature comes from the
                 // second one.
                 curr_temp = Convert.ToDouble(testPointsCalibration[1]["Temperature"]);
@@ -896,6 +888,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     csvWriteOut.Add(currCase);
                     csvRowNumber++;
                 }
+                // The file is opened only now, so a run that throws keeps the last baseline.
+                sw = new System.IO.StreamWriter(fullcsvpath);
                 WriteGenericCsvDatapoints(csvWriteOut, sw);
                 sw.Close();
             }

@@ -140,10 +140,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // Prepare To Read/Write Files
             StreamReader f1 = null;
             StreamWriter f2 = null;
-            if (runMode == "Store")
-                f2 = new StreamWriter(filePathAppendix + ".csv");
-            if (runMode == "Read")
-                f1 = new StreamReader(filePathAppendix + ".csv");
             
             // Declare expected Constant Arrays
             List<double> cal_Const = new List<double>();
@@ -174,8 +170,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             }
             else
             {
-                List<Dictionary<string, string>> T = M9430xUtils.ReadGenericCsvDatapoints(f1); // get infomation
-                f1.Close();
+                List<Dictionary<string, string>> T;
+                using (f1 = new StreamReader(filePathAppendix + ".csv"))
+                    T = M9430xUtils.ReadGenericCsvDatapoints(f1); // get infomation
                 // The temperature comes from the second data row, so a saved file needs at least
                 // two rows.
                 refPowerTempCal = Convert.ToDouble(T[1]["Temperature"]);
@@ -331,6 +328,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     GenericFileFormat.Add(tempString);
                     varIndex++;
                 }
+                // The file is opened only now, so a run that throws keeps the last baseline.
+                f2 = new StreamWriter(filePathAppendix + ".csv");
                 WriteGenericCsvDatapoints(GenericFileFormat, f2);
                 f2.Close();
             }

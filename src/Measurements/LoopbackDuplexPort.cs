@@ -137,14 +137,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
          StreamReader sr = null;
          StreamWriter sw = null;
-         if (cv == "Store")
-            sw = new StreamWriter(modelSerialNum);
-         if (cv == "Read")
-         {
-            // Read needs the file from an earlier Store run; if it does not exist the constructor
-            // throws before anything is measured.
-            sr = new StreamReader(modelSerialNum);
-         }
 
          #region Read Compensation Points from CSV
 
@@ -195,8 +187,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
          else // Read mode  - get all the cal values and the adjustment values
          {
             List<Dictionary<string, string>> allCalPoints;
-            allCalPoints = M9430xUtils.ReadGenericCsvDatapoints(sr);
-            sr.Close();
+            // Read needs the file from an earlier Store run; if it does not exist the constructor
+            // throws before anything is measured.
+            using (sr = new StreamReader(modelSerialNum))
+               allCalPoints = M9430xUtils.ReadGenericCsvDatapoints(sr);
             // look for the values from the stored file that represent the adjustment points.
             temperature = Convert.ToDouble(allCalPoints[1]["Temperature"]);
             foreach (Dictionary<string, string> dict in allCalPoints)
@@ -398,6 +392,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             }
             // Rows are numbered from 1 under "Variables"; each row repeats the temperature read
             // once before the loop.
+            // The file is opened only now, so a run that throws keeps the last baseline.
+            sw = new StreamWriter(modelSerialNum);
             M9430xSelfTestBase.WriteGenericCsvDatapoints(calPoints, sw);
             sw.Close();
          }

@@ -212,10 +212,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             string csvFileName1 = String.Format(@"{0}csv\SelfTestCalibrationValues_LoopbackExternal1606_{1}.csv", curAppPath, (partNumber[2]));
             System.IO.StreamReader sr = null;
             System.IO.StreamWriter sw = null;
-            if (sMode == "Store")
-                sw = new System.IO.StreamWriter(csvFileName1);
-            if (sMode == "Read")
-                sr = new System.IO.StreamReader(csvFileName1);
             int calDataCounter = 0;
             
             List<double> measurementResults = new List<double>();
@@ -272,8 +268,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 else
                 {
                     #region read the datafile 
-                        csvMeasuredResults = M9430xUtils.ReadGenericCsvDatapoints(sr);
-                        sr.Close();
+                        using (sr = new System.IO.StreamReader(csvFileName1))
+                            csvMeasuredResults = M9430xUtils.ReadGenericCsvDatapoints(sr);
                         // The one stored temperature is taken from the second row, so a reference
                         // file needs at least two rows. Every row written by Store carries the
                         // same temperature.
@@ -529,6 +525,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                         writeDatapoints.Add(curVar);
                         count++;
                     }                    
+                    // The file is opened only now, so a run that throws keeps the last baseline.
+                    sw = new System.IO.StreamWriter(csvFileName1);
                     M9430xSelfTestBase.WriteGenericCsvDatapoints(writeDatapoints, sw);
                     sw.Close();
                 }

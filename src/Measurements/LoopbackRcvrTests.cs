@@ -217,9 +217,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             StreamReader sr = null;
             StreamWriter sw = null;
 
-            // Store overwrites the existing baseline file. Read throws if the file does not exist.
-            if (readOrStore == "Store") sw = new StreamWriter(fileName);
-            if (readOrStore == "Read") sr = new StreamReader(fileName);
             List<double> csvVals = new List<double>();
 
             #endregion
@@ -250,8 +247,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             else
             {
                 // read the table on top of the temperature
-                List<Dictionary<string, string>> valuesList = M9430xUtils.ReadGenericCsvDatapoints(sr);
-                sr.Close();
+                // Read throws if the file does not exist.
+                List<Dictionary<string, string>> valuesList;
+                using (sr = new StreamReader(fileName))
+                    valuesList = M9430xUtils.ReadGenericCsvDatapoints(sr);
 
                 // read temperature at start of cal
                 tempCorr = Convert.ToDouble(valuesList[1]["Temperature"]);
@@ -463,6 +462,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     values.Add(dict);
                     datapointNumber++;
                 }
+                // Store overwrites the existing baseline file, opened only now so that a run that
+                // throws keeps the last baseline.
+                sw = new StreamWriter(fileName);
                 M9430xSelfTestBase.WriteGenericCsvDatapoints(values, sw);
 
                 sw.Close();

@@ -113,8 +113,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             StreamReader sr = null;
             StreamWriter sw = null;
 
-            if (readOrStore == "Store") sw = new StreamWriter(fileName);
-            if (readOrStore == "Read") sr = new StreamReader(fileName);
             List<double> csvVals = new List<double>();
 
             #endregion
@@ -145,8 +143,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             else
             {
                 // read the table on top of the temperature
-                List<Dictionary<string, string>> valuesList = M9430xUtils.ReadGenericCsvDatapoints(sr);
-                sr.Close();
+                List<Dictionary<string, string>> valuesList;
+                using (sr = new StreamReader(fileName))
+                    valuesList = M9430xUtils.ReadGenericCsvDatapoints(sr);
 
                 // read temperature at start of cal
                 tempCorr = Convert.ToDouble(valuesList[1]["Temperature"]);
@@ -357,6 +356,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     values.Add(dict);
                     datapointNumber++;
                 }
+                // The file is opened only now, so a run that throws keeps the last baseline.
+                sw = new StreamWriter(fileName);
                 M9430xSelfTestBase.WriteGenericCsvDatapoints(values, sw);
 
                 sw.Close();

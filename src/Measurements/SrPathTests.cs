@@ -135,11 +135,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             StreamReader readFileStream = null;
             StreamWriter fileStream = null;
 
-            // "Store" overwrites this unit's baseline file; "Read" requires it to exist.
-            if (testMode == "Store")
-                fileStream = new StreamWriter(filename);
-            if (testMode == "Read")
-                readFileStream = new StreamReader(filename);
 
             List<double> cal_values = new List<double>();
 
@@ -163,8 +158,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             else
             {
                 #region read file storage
-                var fileParameters = M9430xUtils.ReadGenericCsvDatapoints(readFileStream);
-                readFileStream.Close();
+                // "Read" requires this unit's baseline file to exist.
+                List<Dictionary<string, string>> fileParameters;
+                using (readFileStream = new StreamReader(filename))
+                    fileParameters = M9430xUtils.ReadGenericCsvDatapoints(readFileStream);
                 // Reference temperature is read from the second row, so the baseline needs at
                 // least two rows.
                 reference = Convert.ToDouble(fileParameters[1]["Temperature"]);
@@ -339,8 +336,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     variable_counter++;
 
                 }
-                // File written only after all rows, so an exception earlier leaves the writer
-                // unflushed.
+                // "Store" overwrites this unit's baseline file, opened only after all rows, so an
+                // exception earlier keeps the last baseline.
+                fileStream = new StreamWriter(filename);
                 WriteGenericCsvDatapoints(fileStoreDataList, fileStream);
                 fileStream.Close();
             }
