@@ -462,6 +462,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                     sMsg2 = String.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", sMsg3, dMeasured, Meas_LL, Meas_UL);
                                     this.Status = PrimaryOutcome.Fail;
                                 }
+                                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Critical, sMsg2);
                             }
                             else
                             {
