@@ -118,6 +118,30 @@ namespace Tests
             }
         }
 
+        /// <summary>A receive spur row at the top frequency of the AIF attenuation table gets that row's attenuation.</summary>
+        [Fact]
+        public void ARxSpurRowAtTheTopAttenuationFrequencyGetsTheLastRowsAttenuation()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Edit("RxSpurCheckTest.csv", "1,1,2000", "1,1,6000");
+                bench.Edit("SelfTestCannon20/RxSpurCheckTest.csv", "1,1,2000", "1,1,6000");
+                foreach (int operation in new[] { 1500, 3500 })
+                {
+                    bench.Run(operation);
+                    Assert.StartsWith("1;6000.00;16.00;", bench.Status.Conditions[0].Name);
+                }
+            }
+        }
+
+        /// <summary>The sequencer runs the same Build XML step twice.</summary>
+        [Fact]
+        public void BuildXmlRunsTwiceOnTheSameInstance()
+        {
+            using (Bench bench = new Bench())
+                Assert.Equal(PrimaryOutcome.Pass, bench.Run(10, m => Assert.Equal(PrimaryOutcome.Pass, m.Execute(null))));
+        }
+
         [Fact]
         public void Cannon20TxSpurAndLoopbackExternalPassWhenEveryRowPasses()
         {

@@ -419,8 +419,6 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         //Get Input Atten from iPort, dFreq
         protected int iGetAIFATT(int iPort, double dFreq)
         {
-            // Returns 0 when no interval matches. Because of the strict upper bound, this happens
-            // when dFreq equals the last table frequency exactly.
             int Att1 = 0;
             // Needs ReadAIFATT to have filled the arrays first. Frequencies outside the table
             // range throw instead of being clamped.
@@ -428,11 +426,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 throw new Exception("Test freq is lower than the lowest freq in AIF ATT freq array!");
             if (dFreq > dFreq_AIF[dFreq_AIF.Length - 1])
                 throw new Exception("Test freq is greater than the greatest freq in AIF ATT freq array!");
-            for (int i = 0; i < dFreq_AIF.Length - 1; i++)
+            for (int i = 0; i < dFreq_AIF.Length; i++)
             {
                 // Assumes dFreq_AIF is sorted ascending. Each row covers the interval from its own
-                // frequency up to, but not including, the next row's frequency.
-                if (dFreq >= dFreq_AIF[i] && dFreq < dFreq_AIF[i + 1])
+                // frequency up to, but not including, the next row's frequency; the last row covers
+                // its own frequency.
+                if (dFreq >= dFreq_AIF[i] && (i == dFreq_AIF.Length - 1 || dFreq < dFreq_AIF[i + 1]))
                 {
                     // Ports 1 and 2 share the Port1 column, and every other port uses the Port3
                     // column. A negative table value is clamped to 0.
@@ -641,8 +640,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             }
             else
             {
-                // Above 32 both latches grow together; 36 gives ATT9=14 and ATT11=(20+2)/2=11.
-                setDC_AIF_Atten(12 + Convert.ToInt32((actualValue - 32) / 2));
+                // Above 32 both latches grow together, ATT9 taking the step that ATT11's halving
+                // drops; 34 gives ATT9=14 and ATT11=(20+1)/2=10, 36 gives ATT9=14 and ATT11=11.
+                setDC_AIF_Atten(actualValue - 2 * Convert.ToInt32((20 + Convert.ToInt32((actualValue - 32) / 2)) / 2));
                 setDC_AIF_Atten2(Convert.ToInt32((20 + Convert.ToInt32((actualValue - 32) / 2)) / 2)); 
             }
         }

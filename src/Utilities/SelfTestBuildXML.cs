@@ -18,6 +18,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Utilities
 
         // transmit values have a different number of fields than receive values.
        
+        private bool mPathsJoined = false;
         private string mXMLfilename = @"\csv\ABUS_VAL_CHK.xml";
         private string mXMLfilename2 = @"\csv\REG_VAL_CHK.xml";
        
@@ -212,8 +213,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Utilities
         #region SelfTestBuildXML User Parameters and Public Variables
 
         /// <summary>
-        /// The setter only replaces the relative path for the first table. Set it before the run,
-        /// because GenericCSVToXMLTest prefixes whatever value it holds at that point.
+        /// The setter only replaces the relative path for the first table. Set it before the first run,
+        /// because GenericCSVToXMLTest prefixes whatever value it holds at that point, once.
         /// </summary>
         [System.ComponentModel.Category("User Defined"),
         System.ComponentModel.Description("Perform full calibration"),
@@ -276,136 +277,141 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Utilities
         private void GenericCSVToXMLTest()
         {
             // The working directory is joined by plain string concatenation, so each stored
-            // relative path must begin with a backslash. The fields are overwritten in place, so
-            // after this the XMLfilename and CSVfilename properties return absolute paths.
-            mCSVfilename = ConfigurationService.WorkingDirectory + mCSVfilename; 
-            mXMLfilename = ConfigurationService.WorkingDirectory + mXMLfilename;
+            // relative path must begin with a backslash. The fields are overwritten in place, once
+            // per instance, so after this the XMLfilename and CSVfilename properties return
+            // absolute paths and a later run of the same step reuses them.
+            if (!mPathsJoined)
+            {
+                mCSVfilename = ConfigurationService.WorkingDirectory + mCSVfilename; 
+                mXMLfilename = ConfigurationService.WorkingDirectory + mXMLfilename;
 
-            mCSVfilename2 = ConfigurationService.WorkingDirectory + mCSVfilename2;
-            mXMLfilename2 = ConfigurationService.WorkingDirectory + mXMLfilename2;
+                mCSVfilename2 = ConfigurationService.WorkingDirectory + mCSVfilename2;
+                mXMLfilename2 = ConfigurationService.WorkingDirectory + mXMLfilename2;
             
-            mCSVfilename4 = ConfigurationService.WorkingDirectory + mCSVfilename4;
-            mXMLfilename4 = ConfigurationService.WorkingDirectory + mXMLfilename4;
+                mCSVfilename4 = ConfigurationService.WorkingDirectory + mCSVfilename4;
+                mXMLfilename4 = ConfigurationService.WorkingDirectory + mXMLfilename4;
             
-            mCSVfilename5 = ConfigurationService.WorkingDirectory + mCSVfilename5;
-            mXMLfilename5 = ConfigurationService.WorkingDirectory + mXMLfilename5;
+                mCSVfilename5 = ConfigurationService.WorkingDirectory + mCSVfilename5;
+                mXMLfilename5 = ConfigurationService.WorkingDirectory + mXMLfilename5;
             
-            mCSVfilename6 = ConfigurationService.WorkingDirectory + mCSVfilename6;
-            mXMLfilename6 = ConfigurationService.WorkingDirectory + mXMLfilename6;
+                mCSVfilename6 = ConfigurationService.WorkingDirectory + mCSVfilename6;
+                mXMLfilename6 = ConfigurationService.WorkingDirectory + mXMLfilename6;
             
-            mCSVfilename7 = ConfigurationService.WorkingDirectory + mCSVfilename7;
-            mXMLfilename7 = ConfigurationService.WorkingDirectory + mXMLfilename7;
+                mCSVfilename7 = ConfigurationService.WorkingDirectory + mCSVfilename7;
+                mXMLfilename7 = ConfigurationService.WorkingDirectory + mXMLfilename7;
 
-            mCSVfilename8 = ConfigurationService.WorkingDirectory + mCSVfilename8;
-            mXMLfilename8 = ConfigurationService.WorkingDirectory + mXMLfilename8;
+                mCSVfilename8 = ConfigurationService.WorkingDirectory + mCSVfilename8;
+                mXMLfilename8 = ConfigurationService.WorkingDirectory + mXMLfilename8;
 
-            mCSVfilename9 = ConfigurationService.WorkingDirectory + mCSVfilename9;
-            mXMLfilename9 = ConfigurationService.WorkingDirectory + mXMLfilename9;
+                mCSVfilename9 = ConfigurationService.WorkingDirectory + mCSVfilename9;
+                mXMLfilename9 = ConfigurationService.WorkingDirectory + mXMLfilename9;
 
-            mCSVfilename10 = ConfigurationService.WorkingDirectory + mCSVfilename10;
-            mXMLfilename10 = ConfigurationService.WorkingDirectory + mXMLfilename10;
+                mCSVfilename10 = ConfigurationService.WorkingDirectory + mCSVfilename10;
+                mXMLfilename10 = ConfigurationService.WorkingDirectory + mXMLfilename10;
 
-            mCSVfilename11 = ConfigurationService.WorkingDirectory + mCSVfilename11;
-            mXMLfilename11 = ConfigurationService.WorkingDirectory + mXMLfilename11;
+                mCSVfilename11 = ConfigurationService.WorkingDirectory + mCSVfilename11;
+                mXMLfilename11 = ConfigurationService.WorkingDirectory + mXMLfilename11;
             
-            mCSVfilename12 = ConfigurationService.WorkingDirectory + mCSVfilename12;
-            mXMLfilename12 = ConfigurationService.WorkingDirectory + mXMLfilename12;
+                mCSVfilename12 = ConfigurationService.WorkingDirectory + mCSVfilename12;
+                mXMLfilename12 = ConfigurationService.WorkingDirectory + mXMLfilename12;
 
-            mCSVfilename13 = ConfigurationService.WorkingDirectory + mCSVfilename13;
-            mXMLfilename13 = ConfigurationService.WorkingDirectory + mXMLfilename13;
+                mCSVfilename13 = ConfigurationService.WorkingDirectory + mCSVfilename13;
+                mXMLfilename13 = ConfigurationService.WorkingDirectory + mXMLfilename13;
 
-            mCSVfilename14 = ConfigurationService.WorkingDirectory + mCSVfilename14;
-            mXMLfilename14 = ConfigurationService.WorkingDirectory + mXMLfilename14;
+                mCSVfilename14 = ConfigurationService.WorkingDirectory + mCSVfilename14;
+                mXMLfilename14 = ConfigurationService.WorkingDirectory + mXMLfilename14;
 
-            mCSVfilename15 = ConfigurationService.WorkingDirectory + mCSVfilename15;
-            mXMLfilename15 = ConfigurationService.WorkingDirectory + mXMLfilename15;
+                mCSVfilename15 = ConfigurationService.WorkingDirectory + mCSVfilename15;
+                mXMLfilename15 = ConfigurationService.WorkingDirectory + mXMLfilename15;
 
-            mCSVfilename16 = ConfigurationService.WorkingDirectory + mCSVfilename16;
-            mXMLfilename16 = ConfigurationService.WorkingDirectory + mXMLfilename16;
+                mCSVfilename16 = ConfigurationService.WorkingDirectory + mCSVfilename16;
+                mXMLfilename16 = ConfigurationService.WorkingDirectory + mXMLfilename16;
 
-            mCSVfilename17 = ConfigurationService.WorkingDirectory + mCSVfilename17;
-            mXMLfilename17 = ConfigurationService.WorkingDirectory + mXMLfilename17;
+                mCSVfilename17 = ConfigurationService.WorkingDirectory + mCSVfilename17;
+                mXMLfilename17 = ConfigurationService.WorkingDirectory + mXMLfilename17;
 
-            mCSVfilename18 = ConfigurationService.WorkingDirectory + mCSVfilename18;
-            mXMLfilename18 = ConfigurationService.WorkingDirectory + mXMLfilename18;
+                mCSVfilename18 = ConfigurationService.WorkingDirectory + mCSVfilename18;
+                mXMLfilename18 = ConfigurationService.WorkingDirectory + mXMLfilename18;
 
-            mCSVfilename19 = ConfigurationService.WorkingDirectory + mCSVfilename19;
-            mXMLfilename19 = ConfigurationService.WorkingDirectory + mXMLfilename19;
+                mCSVfilename19 = ConfigurationService.WorkingDirectory + mCSVfilename19;
+                mXMLfilename19 = ConfigurationService.WorkingDirectory + mXMLfilename19;
 
-            mCSVfilename20 = ConfigurationService.WorkingDirectory + mCSVfilename20;
-            mXMLfilename20 = ConfigurationService.WorkingDirectory + mXMLfilename20;
+                mCSVfilename20 = ConfigurationService.WorkingDirectory + mCSVfilename20;
+                mXMLfilename20 = ConfigurationService.WorkingDirectory + mXMLfilename20;
 
-            mCSVfilename21 = ConfigurationService.WorkingDirectory + mCSVfilename21;
-            mXMLfilename21 = ConfigurationService.WorkingDirectory + mXMLfilename21;
+                mCSVfilename21 = ConfigurationService.WorkingDirectory + mCSVfilename21;
+                mXMLfilename21 = ConfigurationService.WorkingDirectory + mXMLfilename21;
             
-            mCSVfilename22 = ConfigurationService.WorkingDirectory + mCSVfilename22;
-            mXMLfilename22 = ConfigurationService.WorkingDirectory + mXMLfilename22;
+                mCSVfilename22 = ConfigurationService.WorkingDirectory + mCSVfilename22;
+                mXMLfilename22 = ConfigurationService.WorkingDirectory + mXMLfilename22;
 
 
-            // The SelfTestCannon20 set gets the same prefixing as the top-level set. Its numbering
-            // starts with 43 and then runs from 23 to 42.
-            mCSVfilename43 = ConfigurationService.WorkingDirectory + mCSVfilename43;
-            mXMLfilename43 = ConfigurationService.WorkingDirectory + mXMLfilename43;
+                // The SelfTestCannon20 set gets the same prefixing as the top-level set. Its numbering
+                // starts with 43 and then runs from 23 to 42.
+                mCSVfilename43 = ConfigurationService.WorkingDirectory + mCSVfilename43;
+                mXMLfilename43 = ConfigurationService.WorkingDirectory + mXMLfilename43;
 
-            mCSVfilename23 = ConfigurationService.WorkingDirectory + mCSVfilename23;
-            mXMLfilename23 = ConfigurationService.WorkingDirectory + mXMLfilename23;
+                mCSVfilename23 = ConfigurationService.WorkingDirectory + mCSVfilename23;
+                mXMLfilename23 = ConfigurationService.WorkingDirectory + mXMLfilename23;
 
-            mCSVfilename24 = ConfigurationService.WorkingDirectory + mCSVfilename24;
-            mXMLfilename24 = ConfigurationService.WorkingDirectory + mXMLfilename24;
+                mCSVfilename24 = ConfigurationService.WorkingDirectory + mCSVfilename24;
+                mXMLfilename24 = ConfigurationService.WorkingDirectory + mXMLfilename24;
 
-            mCSVfilename25 = ConfigurationService.WorkingDirectory + mCSVfilename25;
-            mXMLfilename25 = ConfigurationService.WorkingDirectory + mXMLfilename25;
+                mCSVfilename25 = ConfigurationService.WorkingDirectory + mCSVfilename25;
+                mXMLfilename25 = ConfigurationService.WorkingDirectory + mXMLfilename25;
 
-            mCSVfilename26 = ConfigurationService.WorkingDirectory + mCSVfilename26;
-            mXMLfilename26 = ConfigurationService.WorkingDirectory + mXMLfilename26;
+                mCSVfilename26 = ConfigurationService.WorkingDirectory + mCSVfilename26;
+                mXMLfilename26 = ConfigurationService.WorkingDirectory + mXMLfilename26;
 
-            mCSVfilename27 = ConfigurationService.WorkingDirectory + mCSVfilename27;
-            mXMLfilename27 = ConfigurationService.WorkingDirectory + mXMLfilename27;
+                mCSVfilename27 = ConfigurationService.WorkingDirectory + mCSVfilename27;
+                mXMLfilename27 = ConfigurationService.WorkingDirectory + mXMLfilename27;
 
-            mCSVfilename28 = ConfigurationService.WorkingDirectory + mCSVfilename28;
-            mXMLfilename28 = ConfigurationService.WorkingDirectory + mXMLfilename28;
+                mCSVfilename28 = ConfigurationService.WorkingDirectory + mCSVfilename28;
+                mXMLfilename28 = ConfigurationService.WorkingDirectory + mXMLfilename28;
             
-            mCSVfilename29 = ConfigurationService.WorkingDirectory + mCSVfilename29;
-            mXMLfilename29 = ConfigurationService.WorkingDirectory + mXMLfilename29;
+                mCSVfilename29 = ConfigurationService.WorkingDirectory + mCSVfilename29;
+                mXMLfilename29 = ConfigurationService.WorkingDirectory + mXMLfilename29;
             
-            mCSVfilename30 = ConfigurationService.WorkingDirectory + mCSVfilename30;
-            mXMLfilename30 = ConfigurationService.WorkingDirectory + mXMLfilename30;
+                mCSVfilename30 = ConfigurationService.WorkingDirectory + mCSVfilename30;
+                mXMLfilename30 = ConfigurationService.WorkingDirectory + mXMLfilename30;
             
-            mCSVfilename31 = ConfigurationService.WorkingDirectory + mCSVfilename31;
-            mXMLfilename31 = ConfigurationService.WorkingDirectory + mXMLfilename31;
+                mCSVfilename31 = ConfigurationService.WorkingDirectory + mCSVfilename31;
+                mXMLfilename31 = ConfigurationService.WorkingDirectory + mXMLfilename31;
 
-            mCSVfilename32 = ConfigurationService.WorkingDirectory + mCSVfilename32;
-            mXMLfilename32 = ConfigurationService.WorkingDirectory + mXMLfilename32;
+                mCSVfilename32 = ConfigurationService.WorkingDirectory + mCSVfilename32;
+                mXMLfilename32 = ConfigurationService.WorkingDirectory + mXMLfilename32;
 
-            mCSVfilename33 = ConfigurationService.WorkingDirectory + mCSVfilename33;
-            mXMLfilename33 = ConfigurationService.WorkingDirectory + mXMLfilename33;
+                mCSVfilename33 = ConfigurationService.WorkingDirectory + mCSVfilename33;
+                mXMLfilename33 = ConfigurationService.WorkingDirectory + mXMLfilename33;
 
-            mCSVfilename34 = ConfigurationService.WorkingDirectory + mCSVfilename34;
-            mXMLfilename34 = ConfigurationService.WorkingDirectory + mXMLfilename34;
+                mCSVfilename34 = ConfigurationService.WorkingDirectory + mCSVfilename34;
+                mXMLfilename34 = ConfigurationService.WorkingDirectory + mXMLfilename34;
 
-            mCSVfilename35 = ConfigurationService.WorkingDirectory + mCSVfilename35;
-            mXMLfilename35 = ConfigurationService.WorkingDirectory + mXMLfilename35;
+                mCSVfilename35 = ConfigurationService.WorkingDirectory + mCSVfilename35;
+                mXMLfilename35 = ConfigurationService.WorkingDirectory + mXMLfilename35;
 
-            mCSVfilename36 = ConfigurationService.WorkingDirectory + mCSVfilename36;
-            mXMLfilename36 = ConfigurationService.WorkingDirectory + mXMLfilename36;
+                mCSVfilename36 = ConfigurationService.WorkingDirectory + mCSVfilename36;
+                mXMLfilename36 = ConfigurationService.WorkingDirectory + mXMLfilename36;
 
-            mCSVfilename37 = ConfigurationService.WorkingDirectory + mCSVfilename37;
-            mXMLfilename37 = ConfigurationService.WorkingDirectory + mXMLfilename37;
+                mCSVfilename37 = ConfigurationService.WorkingDirectory + mCSVfilename37;
+                mXMLfilename37 = ConfigurationService.WorkingDirectory + mXMLfilename37;
 
-            mCSVfilename38 = ConfigurationService.WorkingDirectory + mCSVfilename38;
-            mXMLfilename38 = ConfigurationService.WorkingDirectory + mXMLfilename38;
+                mCSVfilename38 = ConfigurationService.WorkingDirectory + mCSVfilename38;
+                mXMLfilename38 = ConfigurationService.WorkingDirectory + mXMLfilename38;
 
-            mCSVfilename39 = ConfigurationService.WorkingDirectory + mCSVfilename39;
-            mXMLfilename39 = ConfigurationService.WorkingDirectory + mXMLfilename39;
+                mCSVfilename39 = ConfigurationService.WorkingDirectory + mCSVfilename39;
+                mXMLfilename39 = ConfigurationService.WorkingDirectory + mXMLfilename39;
 
-            mCSVfilename40 = ConfigurationService.WorkingDirectory + mCSVfilename40;
-            mXMLfilename40 = ConfigurationService.WorkingDirectory + mXMLfilename40;
+                mCSVfilename40 = ConfigurationService.WorkingDirectory + mCSVfilename40;
+                mXMLfilename40 = ConfigurationService.WorkingDirectory + mXMLfilename40;
 
-            mCSVfilename41 = ConfigurationService.WorkingDirectory + mCSVfilename41;
-            mXMLfilename41 = ConfigurationService.WorkingDirectory + mXMLfilename41;
+                mCSVfilename41 = ConfigurationService.WorkingDirectory + mCSVfilename41;
+                mXMLfilename41 = ConfigurationService.WorkingDirectory + mXMLfilename41;
 
-            mCSVfilename42 = ConfigurationService.WorkingDirectory + mCSVfilename42;
-            mXMLfilename42 = ConfigurationService.WorkingDirectory + mXMLfilename42;
+                mCSVfilename42 = ConfigurationService.WorkingDirectory + mCSVfilename42;
+                mXMLfilename42 = ConfigurationService.WorkingDirectory + mXMLfilename42;
+                mPathsJoined = true;
+            }
             
 
             // Each XML file is written and then read back immediately, before the next table is
