@@ -79,11 +79,11 @@ namespace Tests
         }
 
         [Fact]
-        public void ACsvRowStopsAtItsFirstEmptyCell()
+        public void ACsvRowSkipsItsEmptyCells()
         {
             var rows = M9430xUtils.ReadGenericCsvDatapoints(new StreamReader(new MemoryStream(
-                System.Text.Encoding.ASCII.GetBytes("Variables,Temperature,Calibration Value,\n1,25,,7,\n2,25,0.5,\n"))));
-            Assert.Equal(new[] { "Temperature" }, rows[0].Keys);
+                System.Text.Encoding.ASCII.GetBytes("Variables,Temperature,Calibration Value,Note\n1,,7,x\n2,25,0.5,\n"))));
+            Assert.Equal(new[] { "Calibration Value", "Note" }, rows[0].Keys);
             Assert.Equal("0.5", rows[1]["Calibration Value"]);
         }
 

@@ -35,58 +35,60 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             XmlWriterSettings xmlwritersettings = new XmlWriterSettings();
             xmlwritersettings.Indent = true;
             xmlwritersettings.ConformanceLevel = ConformanceLevel.Document;
-            // FileMode.Create truncates any existing file; if an exception is thrown before Close,
-            // the stream stays open.
-            FileStream xmlfilestream = File.Open(xmlfilepath, FileMode.Create, FileAccess.Write);
-            XmlWriter writer = XmlWriter.Create(xmlfilestream, xmlwritersettings);
-
-            // go parse through the data! wheeeeeeeeeeeeeeeee
-            ArrayList keyList = data.GetKeyDataList();
-            List<Dictionary<string, string>> wholefile = new List<Dictionary<string, string>>();
-            string key, value;
-            for (int i = 0; i < keyList.Count; i++)
+            // FileMode.Create truncates any existing file; the stream is closed even when an
+            // exception is thrown.
+            using (FileStream xmlfilestream = File.Open(xmlfilepath, FileMode.Create, FileAccess.Write))
             {
-                Dictionary<string, string> foo = new Dictionary<string, string>();
-                key = keyList[i].ToString();
-                for (int j = 0; j < fields.Count; j++)
+                XmlWriter writer = XmlWriter.Create(xmlfilestream, xmlwritersettings);
+
+                // go parse through the data! wheeeeeeeeeeeeeeeee
+                ArrayList keyList = data.GetKeyDataList();
+                List<Dictionary<string, string>> wholefile = new List<Dictionary<string, string>>();
+                string key, value;
+                for (int i = 0; i < keyList.Count; i++)
                 {
-                    data.GetData(key, fields[j], out value);
-                    foo.Add(fields[j], value);
+                    Dictionary<string, string> foo = new Dictionary<string, string>();
+                    key = keyList[i].ToString();
+                    for (int j = 0; j < fields.Count; j++)
+                    {
+                        data.GetData(key, fields[j], out value);
+                        foo.Add(fields[j], value);
+                    }
+                    wholefile.Add(foo);
                 }
-                wholefile.Add(foo);
-            }
 
-            // write the xml file
-            writer.WriteStartDocument();
+                // write the xml file
+                writer.WriteStartDocument();
 
-            // start root element
-            writer.WriteStartElement("DatapointsRoot");
-            foreach (Dictionary<string, string> dict in wholefile)
-            {
-                // start datapoint element
-                writer.WriteStartElement("Datapoint");
-
-                // Write the fields and values
-                foreach (KeyValuePair<string, string> pair in dict)
+                // start root element
+                writer.WriteStartElement("DatapointsRoot");
+                foreach (Dictionary<string, string> dict in wholefile)
                 {
-                    writer.WriteStartElement("FieldValuePair");
-                    writer.WriteElementString("Field", pair.Key);
-                    writer.WriteElementString("Value", pair.Value);
+                    // start datapoint element
+                    writer.WriteStartElement("Datapoint");
+
+                    // Write the fields and values
+                    foreach (KeyValuePair<string, string> pair in dict)
+                    {
+                        writer.WriteStartElement("FieldValuePair");
+                        writer.WriteElementString("Field", pair.Key);
+                        writer.WriteElementString("Value", pair.Value);
+                        writer.WriteEndElement();
+                    }
+
+                    // end datapoint element
                     writer.WriteEndElement();
                 }
-
-                // end datapoint element
+                // end root element
                 writer.WriteEndElement();
+
+                // end document
+                writer.WriteEndDocument();
+                // The writer must be flushed before the stream closes, or buffered XML is lost.
+                writer.Flush();
+                xmlfilestream.Close();
+
             }
-            // end root element
-            writer.WriteEndElement();
-
-            // end document
-            writer.WriteEndDocument();
-            // The writer must be flushed before the stream closes, or buffered XML is lost.
-            writer.Flush();
-            xmlfilestream.Close();
-
         }
 
 
@@ -121,12 +123,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     string line = DatapointFile.ReadLine();
                     lineValues = line.Split(',');
 
-                    // A row stops at its first empty cell, so values after a blank are dropped; a
-                    // row longer than the header throws IndexOutOfRange, and a duplicate header
-                    // name throws on Add.
-                    for (int j = 1; j < lineValues.Length && lineValues[j] != ""; j++)
+                    // An empty cell is skipped, so its field is absent from the row; a row longer
+                    // than the header throws IndexOutOfRange, and a duplicate header name throws
+                    // on Add.
+                    for (int j = 1; j < lineValues.Length; j++)
                     {
-                        temp.Add(GenericHeader[j], lineValues[j]);
+                        if (lineValues[j] != "") temp.Add(GenericHeader[j], lineValues[j]);
                     }
 
                     listOfDicts.Add(temp);
@@ -148,44 +150,48 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             List<Dictionary<string, string>> listOfDicts = new List<Dictionary<string, string>>();
             bool FileBaddie = true;
 
-            FileStream xmlfilestream = File.Open(xmlfilepath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            XmlReaderSettings settings = new XmlReaderSettings();
-            settings.IgnoreWhitespace = true;
-            XmlReader reader = XmlReader.Create(xmlfilestream, settings);
+            using (FileStream xmlfilestream = File.Open(xmlfilepath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                XmlReaderSettings settings = new XmlReaderSettings();
+                settings.IgnoreWhitespace = true;
+                XmlReader reader = XmlReader.Create(xmlfilestream, settings);
 
-            // Despite its name, FileBaddie is true when the root was found; with no DatapointsRoot
-            // the method throws below.
-            if (reader.LocalName != "DatapointsRoot") FileBaddie = reader.ReadToFollowing("DatapointsRoot");
-            if (FileBaddie)
-            {
-                reader.ReadStartElement();
-                // Assumes the element layout written by GenericCSVListToXML; any other element, or
-                // an empty element written as <x/>, makes the ReadStart/ReadElementString calls
-                // throw.
-                while (reader.NodeType != XmlNodeType.EndElement)
+                // Despite its name, FileBaddie is true when the root was found; with no DatapointsRoot
+                // the method throws below.
+                if (reader.LocalName != "DatapointsRoot") FileBaddie = reader.ReadToFollowing("DatapointsRoot");
+                if (FileBaddie)
                 {
-                    Dictionary<string, string> dict = new Dictionary<string, string>();
-                    string field, value;
-                    reader.ReadStartElement("Datapoint");
-                    while (reader.NodeType != XmlNodeType.EndElement)
+                    // A table with no rows is written as an empty root, <DatapointsRoot />.
+                    bool IsEmpty = reader.IsEmptyElement;
+                    reader.ReadStartElement();
+                    // Assumes the element layout written by GenericCSVListToXML; any other element, or
+                    // an empty element written as <x/> inside the root, makes the
+                    // ReadStart/ReadElementString calls throw.
+                    while (!IsEmpty && reader.NodeType != XmlNodeType.EndElement)
                     {
-                        reader.ReadStartElement("FieldValuePair");
-                        field = reader.ReadElementString("Field");
-                        value = reader.ReadElementString("Value");
+                        Dictionary<string, string> dict = new Dictionary<string, string>();
+                        string field, value;
+                        reader.ReadStartElement("Datapoint");
+                        while (reader.NodeType != XmlNodeType.EndElement)
+                        {
+                            reader.ReadStartElement("FieldValuePair");
+                            field = reader.ReadElementString("Field");
+                            value = reader.ReadElementString("Value");
+                            reader.ReadEndElement();
+                            // Duplicate Field names inside one Datapoint throw on Add.
+                            dict.Add(field, value);
+                        }
                         reader.ReadEndElement();
-                        // Duplicate Field names inside one Datapoint throw on Add.
-                        dict.Add(field, value);
+                        listOfDicts.Add(dict);
                     }
-                    reader.ReadEndElement();
-                    listOfDicts.Add(dict);
                 }
+                else
+                {
+                    throw new Exception("Unable to seek to first datapoint in XML file.");
+                }
+                reader.Close();
+                xmlfilestream.Close();
             }
-            else
-            {
-                throw new Exception("Unable to seek to first datapoint in XML file.");
-            }
-            reader.Close();
-            xmlfilestream.Close();
             return listOfDicts;
         }
 
@@ -290,19 +296,21 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         /// <param name="items">A list of items of type T.</param>
         public static void WriteXmlList<T>(string XmlFilePath, List<T> items) where T : IXmlSerializable
         {
-            FileStream XmlFile = File.Open(XmlFilePath, FileMode.Create, FileAccess.Write);
-            XmlWriterSettings xmlwritersettings = new XmlWriterSettings();
-            xmlwritersettings.Indent = true;
-            xmlwritersettings.ConformanceLevel = ConformanceLevel.Document;
-            XmlWriter writer = XmlWriter.Create(XmlFile, xmlwritersettings);
+            using (FileStream XmlFile = File.Open(XmlFilePath, FileMode.Create, FileAccess.Write))
+            {
+                XmlWriterSettings xmlwritersettings = new XmlWriterSettings();
+                xmlwritersettings.Indent = true;
+                xmlwritersettings.ConformanceLevel = ConformanceLevel.Document;
+                XmlWriter writer = XmlWriter.Create(XmlFile, xmlwritersettings);
 
-            writer.WriteStartDocument();
-            writer.WriteStartElement("ListRoot");
-            WriteXmlList<T>(writer, items);
-            writer.WriteEndElement();
-            writer.WriteEndDocument();
-            writer.Flush();
-            XmlFile.Close();
+                writer.WriteStartDocument();
+                writer.WriteStartElement("ListRoot");
+                WriteXmlList<T>(writer, items);
+                writer.WriteEndElement();
+                writer.WriteEndDocument();
+                writer.Flush();
+                XmlFile.Close();
+            }
         }
 
         /// <summary>
@@ -330,8 +338,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 throw new Exception("Unable to find XML tag for list of " + ItemName + "s: List." + ItemName);
             }
 
+            // An empty list is written as <List.TypeName />, which has no end element.
+            bool IsEmpty = reader.IsEmptyElement;
             reader.ReadStartElement();
-            while (reader.NodeType != XmlNodeType.EndElement)
+            while (!IsEmpty && reader.NodeType != XmlNodeType.EndElement)
             {
                 // Only elements named after T are deserialized; any other node is skipped one Read
                 // at a time.
@@ -345,7 +355,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     reader.Read();
                 }
             }
-            reader.ReadEndElement();
+            if (!IsEmpty) reader.ReadEndElement();
 
             // Leaves the reader just after the list's end element, so a caller may keep reading
             // the same document.
@@ -360,15 +370,17 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         public static List<T> ReadXmlList<T>(string XmlFilePath) where T : IXmlSerializable
         {
 
-            FileStream XmlFile = File.Open(XmlFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-            XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
-            xmlReaderSettings.IgnoreWhitespace = true;
-            xmlReaderSettings.ConformanceLevel = ConformanceLevel.Document;
-            XmlReader reader = XmlReader.Create(XmlFile, xmlReaderSettings);
-            List<T> items = ReadXmlList<T>(reader);
-            reader.Close();
-            XmlFile.Close();
-            return items;
+            using (FileStream XmlFile = File.Open(XmlFilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
+                xmlReaderSettings.IgnoreWhitespace = true;
+                xmlReaderSettings.ConformanceLevel = ConformanceLevel.Document;
+                XmlReader reader = XmlReader.Create(XmlFile, xmlReaderSettings);
+                List<T> items = ReadXmlList<T>(reader);
+                reader.Close();
+                XmlFile.Close();
+                return items;
+            }
         }
 
     }
@@ -482,14 +494,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             bool IsEmpty = reader.IsEmptyElement;   //turns out we need to keep the thing we're calling now since it's destructive
             reader.ReadStartElement();              //eats an element but only for reading
 
+            // An empty element has no end element; ReadStartElement has already consumed it.
             if (!IsEmpty)
             {
                 ReadFromXML(reader);
+                reader.ReadEndElement();
             }
-
-            // For an empty element, ReadEndElement is still called after ReadStartElement has
-            // already consumed it, which may throw.
-            reader.ReadEndElement();
 
         }
 
