@@ -642,8 +642,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             {
                 // Above 32 both latches grow together, ATT9 taking the step that ATT11's halving
                 // drops; 34 gives ATT9=14 and ATT11=(20+1)/2=10, 36 gives ATT9=14 and ATT11=11.
-                setDC_AIF_Atten(actualValue - 2 * Convert.ToInt32((20 + Convert.ToInt32((actualValue - 32) / 2)) / 2));
-                setDC_AIF_Atten2(Convert.ToInt32((20 + Convert.ToInt32((actualValue - 32) / 2)) / 2)); 
+                int iAtt11 = Convert.ToInt32((20 + Convert.ToInt32((actualValue - 32) / 2)) / 2);
+                setDC_AIF_Atten(actualValue - 2 * iAtt11);
+                setDC_AIF_Atten2(iAtt11);
             }
         }
 
