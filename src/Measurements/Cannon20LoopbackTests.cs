@@ -149,7 +149,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             //only during first measurement run..
             base.UserSetup();
             base.Dut.WriteLatch("Source ResetTransceiver", 1); // causes a pulse on ResetTransceiver
-            ((IInstrument)this.Dut).Reset();  //Force and confirm MCP reboot before continuing
+            this.Dut.Reset();  //Force and confirm MCP reboot before continuing
             Dut.Analyzer.ModePreset();  //put PSA in a known initial state
             Dut.FEGainStateAutoMode = false;
             Dut.Analyzer.AutoRange = false;
@@ -319,7 +319,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     Dut.Source.Amplitude_dBm = source_level;
                     Dut.Analyzer.Frequency_MHz = freqVal;
 
-                    ((IInstrument)this.Dut).OperationComplete();
+                    this.Dut.OperationComplete();
                     if (monSw35_36 == "1")
                         Dut.WriteLatch("Receiver RfioControl-SW35_36", 1);
                     else
@@ -345,7 +345,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     Wait(500);
 
                     Dut.Analyzer.InitiateMeasurement();
-                    ((IInstrument)this.Dut).OperationComplete();
+                    this.Dut.OperationComplete();
                     PSAPower = Math.Round(Dut.Analyzer.MeanPower_dBm, 3);
                     // A Reference point stores its absolute power, and later points are reported
                     // relative to it. A Reference point must come before the relative points that
@@ -504,7 +504,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             {   //monitor measurement with Xcal factor added
                 MiscUtils.sleep(sleepMs);
                 Dut.Analyzer.InitiateMeasurement();
-                ((IInstrument)mDut).OperationComplete();
+                mDut.OperationComplete();
                 if (Dut.Analyzer.OverloadCond)
                 {
                     LoggingUtils.logErrorMessage("makeAnalyzerMeasurement", "Analyzer is overrange.  Cal result will not be valid");
@@ -646,7 +646,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             //only during first measurement run..
             base.UserSetup();
             base.Dut.WriteLatch("Source ResetTransceiver", 1); // causes a pulse on ResetTransceiver
-            ((IInstrument)this.Dut).Reset();  //Force and confirm MCP reboot before continuing
+            this.Dut.Reset();  //Force and confirm MCP reboot before continuing
             Dut.Analyzer.ModePreset();  //put PSA in a known initial state
             Dut.Source.RFState = true;		// Turn ext source on to enable internal path
             Dut.RfPathSettingTx = "LOOPBACK1";
@@ -662,7 +662,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             
             //Turn RF off and Latch off so the blue LED is turned off.
             Dut.WriteLatch("Source ResetTransceiver", 1); // causes a pulse on ResetTransceiver
-            ((IInstrument)this.Dut).Reset();  //Force and confirm MCP reboot before continuing
+            this.Dut.Reset();  //Force and confirm MCP reboot before continuing
         } //Cannon20LoopbackSrLatchTests.UserCleanup
         #endregion UserCleanup()
         #region UserRun()
@@ -791,7 +791,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
                     Dut.Analyzer.Frequency_MHz = freqVal;
 
-                    ((IInstrument)this.Dut).OperationComplete();
+                    this.Dut.OperationComplete();
                     // ATT1 and ATT2 have 0.5 dB steps, so the latch gets twice the dB value, for
                     // example 3.5 dB gives 7.
                     string cuVal = Convert.ToString(Convert.ToSingle(attenuator_val1) * 2);
@@ -823,7 +823,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     // analyzer trigger is issued before the power is read.
                     Wait(200);
                     
-                    ((IInstrument)this.Dut).OperationComplete();
+                    this.Dut.OperationComplete();
                     PSAPower = Math.Round(Dut.Analyzer.MeanPower_dBm, 3);
                     // Reference rows set the level that later rows are reported against, so one
                     // must precede them in the XML.

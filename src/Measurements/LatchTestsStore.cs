@@ -17,8 +17,6 @@ using Agilent.CalTest.ModuleCommon;
 
 using Agilent.Apa.MfgTools.MfgUtils;
 
-using IInstrument = Agilent.Etms.MeasurementDrivers.Interfaces.IInstrument;
-
 namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 {
     #region LoopbackLatch
@@ -113,7 +111,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             Dut.WriteDevice(":SYSTem:PRESet");
             PresetUser();
             Dut.WriteDevice(":INIT:CONT OFF");
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
             Dut.WriteLatch("Receiver_UseShiftIF", 1);           //Receiver_UseShiftIF = on
 
             readTxStatusTableDataToArray();
@@ -127,11 +125,11 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         {
             base.UserCleanup();
             Dut.UnlockLatch("ALL");
-            ((IInstrument)Dut).Reset();
+            Dut.Reset();
             Dut.WriteLatch("Source ResetTransceiver", 1);       //Reset
             Dut.WriteDevice(":SYSTem:PRESet");
             PresetUser();
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
 
         }
 
@@ -184,18 +182,18 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 Dut.WriteDevice(":TRACe:SPECtrum:STRace OFF");
                 Dut.WriteDevice(":SENSe:SPECtrum:AVERage:STATe ON");
                 setIQAnalyzerAverageNum(5);
-                ((IInstrument)Dut).OperationComplete();
+                Dut.OperationComplete();
 
                 setIQAnalyzerMarkerTraceToSpectrumAverage();
                 setIQAnalyzerMarkerON();
                 Dut.WriteDevice(":CALCulate:SPEC:MARKer:PEAK:THReshold:STATe OFF");
                 Dut.WriteDevice(":CALCulate:SPEC:MARKer:PEAK:ExCursion:STATe OFF");
-                ((IInstrument)Dut).OperationComplete();
+                Dut.OperationComplete();
 
                 Dut.WriteDevice("OUTP ON");
-                ((IInstrument)Dut).OperationComplete();
+                Dut.OperationComplete();
 
-                ((IInstrument)Dut).TimeOut_ms = 10000;  //10s
+                Dut.TimeOut_ms = 10000;  //10s
 
                 //
                 //  Check the all tests inside TxSpurCheckTest.xml
@@ -231,7 +229,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                     Dut.WriteDevice(":SYSTem:PRESet");
                                     PresetUser();
                                     Dut.WriteDevice(":INIT:CONT OFF");
-                                    ((IInstrument)Dut).OperationComplete();
+                                    Dut.OperationComplete();
 
                                     // Ports 1 and 4 are selected first and then the requested
                                     // ones, so the switch always ends on the row's ports even when
@@ -241,7 +239,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
                                     setRxPortCannon2_0(iRxPort);
                                     setTxPortCannon2_0(iTxPort);
-                                    ((IInstrument)Dut).OperationComplete();
+                                    Dut.OperationComplete();
 
                                     iOldTxPort = iTxPort;
                                     iOldRxPort = iRxPort;
@@ -252,16 +250,16 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                     Dut.WriteDevice(":TRACe:SPECtrum:STRace OFF");
                                     Dut.WriteDevice(":SENSe:SPECtrum:AVERage:STATe ON");
                                     setIQAnalyzerAverageNum(5);
-                                    ((IInstrument)Dut).OperationComplete();
+                                    Dut.OperationComplete();
 
                                     setIQAnalyzerMarkerTraceToSpectrumAverage();
                                     setIQAnalyzerMarkerON();
                                     Dut.WriteDevice(":CALCulate:SPEC:MARKer:PEAK:THReshold:STATe OFF");
                                     Dut.WriteDevice(":CALCulate:SPEC:MARKer:PEAK:ExCursion:STATe OFF");
-                                    ((IInstrument)Dut).OperationComplete();
+                                    Dut.OperationComplete();
 
                                     Dut.WriteDevice("OUTP ON");
-                                    ((IInstrument)Dut).OperationComplete();
+                                    Dut.OperationComplete();
                                 }
                             }
                             //
@@ -278,7 +276,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
                             setIQAnalyzerSpan(dBw, "MHz");          //0.5MHz
 
-                            ((IInstrument)Dut).OperationComplete();
+                            Dut.OperationComplete();
 
                             // The carrier is measured with one average and a 10 Hz bandwidth;
                             // dMeasAmpl is the reference for every dBc result in this row.
@@ -286,7 +284,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                             Dut.WriteDevice(":SENSe:SPECtrum:BANDwidth 10 Hz");
                             Dut.Analyzer.RestartMeasurement();
 
-                            ((IInstrument)Dut).OperationComplete();
+                            Dut.OperationComplete();
 
                             setIQAnalyzerMarkerToPeak();
                             dMeasAmpl = readIQAnalyzerMarkerAmplitude("dBm");
@@ -302,7 +300,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                 Dut.Analyzer.Frequency_MHz = dFreq - dSpurFreqOffset;
                                 setIQAnalyzerAverageNum(5);
                                 Dut.Analyzer.RestartMeasurement();
-                                ((IInstrument)Dut).OperationComplete();
+                                Dut.OperationComplete();
 
                                 setIQAnalyzerMarkerToPeak();
                                 dAmplMinusOffsetFreq = readIQAnalyzerMarkerAmplitude("dBm");
@@ -315,7 +313,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                 Dut.Analyzer.Frequency_MHz = dFreq + dSpurFreqOffset;
                                 setIQAnalyzerAverageNum(5);
                                 Dut.Analyzer.RestartMeasurement();
-                                ((IInstrument)Dut).OperationComplete();
+                                Dut.OperationComplete();
 
                                 setIQAnalyzerMarkerToPeak();
                                 dAmplPlusOffsetFreq = readIQAnalyzerMarkerAmplitude("dBm");
@@ -377,11 +375,11 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                     setIQAnalyzerSpan(dAnalyzerOffsetSpan, "MHz");
 
                                 setIQAnalyzerResBandwidth(dSpursRBW, "Hz");
-                                ((IInstrument)Dut).OperationComplete();
+                                Dut.OperationComplete();
 
                                 setIQAnalyzerAverageNum(20);
                                 Dut.Analyzer.RestartMeasurement();
-                                ((IInstrument)Dut).OperationComplete();
+                                Dut.OperationComplete();
 
                                 //
                                 //  Search the peak and exclude the IQOffset
@@ -396,7 +394,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                 {
                                     dLastSpursFreq = dSpursFreq;
                                     setIQAnalyzerMarkerToNextPeak();
-                                    ((IInstrument)Dut).OperationComplete();
+                                    Dut.OperationComplete();
 
                                     dSpursFreq = readIQAnalyzerMarkerFrequency("Hz");
                                     dAmplMinusOffsetFreq = readIQAnalyzerMarkerAmplitude("dBm");

@@ -529,7 +529,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // The M9431A always gets 16. On other models, ports 1 and 2 get 24 and the remaining
             // ports get 16.
             int data=24;
-            if (((IInstrument)Dut).ModelNumber!="M9431A")
+            if (Dut.ModelNumber!="M9431A")
             {
                 if ((iReceivePort == 1)||(iReceivePort == 2))       
                 {data= 24;}
@@ -705,13 +705,13 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     break;
                 case 3:
                     // The M9431A takes the bare number, while other models take the RFIO name.
-                    if (((IInstrument)Dut).ModelNumber == "M9431A")
+                    if (Dut.ModelNumber == "M9431A")
                         Dut.RfPathSettingTx = "3";
                     else
                         Dut.RfPathSettingTx = "RFIO3";
                     break;
                 case 4:
-                    if (((IInstrument)Dut).ModelNumber == "M9431A")
+                    if (Dut.ModelNumber == "M9431A")
                         Dut.RfPathSettingTx = "4";
                     else
                         Dut.RfPathSettingTx = "RFIO4";
@@ -796,13 +796,13 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     Dut.RfPathSettingRx = "2";
                     break;
                 case 3:
-                    if (((IInstrument)Dut).ModelNumber == "M9431A")
+                    if (Dut.ModelNumber == "M9431A")
                         Dut.RfPathSettingRx = "3";
                     else
                         Dut.RfPathSettingRx = "RFIO3";
                     break;
                 case 4:
-                    if (((IInstrument)Dut).ModelNumber == "M9431A")
+                    if (Dut.ModelNumber == "M9431A")
                         Dut.RfPathSettingRx = "4";
                     else
                         Dut.RfPathSettingRx = "RFIO4";
@@ -1292,7 +1292,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             Dut.WriteLatch("Source RfAtten-ATT4", (int)(dATT4 / ATTR4_ATT_STEP));
             Dut.WriteLatch("Source RfioControl-ATT5", (int)(dATT5 / ATTR5_ATT_STEP));
             Dut.WriteLatch("Source RfioControl-ATT6", (int)(dATT6 / ATTR6_ATT_STEP));
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
             
 
             // Set Tx Transmit Path
@@ -1323,7 +1323,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             Dut.WriteLatch("Source RfControl-OutputChannel_SW18", iTxControlSW18);
             Dut.WriteLatch("Source RfControl-OutputChannel_SW19", iTxControlSW19);
             Dut.WriteLatch("Source RfControl-OutputChannel_SW20", iTxControlSW20);
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
 
             // Only channel names containing RFIO1 or RFIO2 switch the high and low power paths.
             // Other names leave those latches unchanged.
@@ -1357,7 +1357,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     Dut.WriteLatch("Receiver RfioControl-RecRfio2PinEn", 0);
                 }
             }
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
         }
 
 
@@ -1441,7 +1441,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             Dut.WriteLatch("Source RfioControl-ATT5", (int)(dATT5 / ATTR5_ATT_STEP));
             Dut.WriteLatch("Source RfioControl-ATT6", (int)(dATT6 / ATTR6_ATT_STEP));
             #endregion
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
 
 
             // Set Tx Transmit Path
@@ -1469,7 +1469,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             Dut.WriteLatch("Source RfControl-OutputChannel_SW18", iTxControlSW18);
             Dut.WriteLatch("Source RfControl-OutputChannel_SW19", iTxControlSW19);
             Dut.WriteLatch("Source RfControl-OutputChannel_SW20", iTxControlSW20);
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
             
             //Added to select next channel
             //1: Hi power(default)
@@ -1508,7 +1508,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     SetTxChannel("Thru");
                 }
             }
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
              
         }
 
@@ -1556,16 +1556,16 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // operation to complete before the next one.
             string cmd = string.Format(":SOURce:RADio:ARB:DEFault:DIRectory '{0}'", sFilePath);
             Dut.WriteDevice(cmd);
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
 
             cmd = string.Format(":SOURce:RADio:ARB:WAVeform '{0}'", sFileName);
             Dut.WriteDevice(cmd);
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
 
             Dut.WriteDevice(":SOURce:RADio:ARB ON");
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
             Dut.WriteDevice(":OUTPut:MODulation ON");
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
         }
 
         protected void deleteARBMem()
@@ -1577,7 +1577,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
             
             Dut.WriteDevice(":SOURce:RADio:ARB:DELete:ALL");
-            ((IInstrument)Dut).OperationComplete();
+            Dut.OperationComplete();
         }
 
 
