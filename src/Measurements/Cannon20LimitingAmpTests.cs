@@ -287,12 +287,11 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 List<Dictionary<String, String>> csvdictList = new List<Dictionary<string, string>>();
                 foreach (double calmeasdata in calmeaslist)
                 {
-                    double calval = (double)calmeasdata;
                     Dictionary<String, String> csvdict = new Dictionary<string, string>();
                     // The row numbers start at 1 and follow the measurement order.
                     csvdict.Add("Variables", Convert.ToString(step));
                     csvdict.Add("Temperature", Convert.ToString(temperature));
-                    csvdict.Add("Calibration Value", Convert.ToString(calval));
+                    csvdict.Add("Calibration Value", Convert.ToString(calmeasdata));
                     csvdictList.Add(csvdict);
                     step = step + 1;
                 }

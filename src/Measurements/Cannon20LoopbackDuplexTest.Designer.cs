@@ -360,11 +360,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     List<Dictionary<string, string>> writeList = new List<Dictionary<string, string>>();
                     foreach (double n in CalValues)
                     {
-                        double o = (double)n;
                         Dictionary<string, string> newRecord = new Dictionary<string, string>();
                         newRecord.Add("Variables", Convert.ToString(point));
                         newRecord.Add("Temperature",Convert.ToString(mtemp));                        
-                        newRecord.Add("Calibration Value", Convert.ToString(o));
+                        newRecord.Add("Calibration Value", Convert.ToString(n));
                         writeList.Add(newRecord);
                         point = point + 1;
                     }

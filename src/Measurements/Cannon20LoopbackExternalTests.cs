@@ -390,7 +390,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     List<Dictionary<String, String>> writecsv = new List<Dictionary<string, string>>();
                     foreach (var Items in MeasuredValueList)
                     {
-                        temp = (double)Items;
+                        temp = Items;
 
                         Dictionary<string, string> liTempValues = new Dictionary<string, string>();
                         liTempValues.Add("Variables", Convert.ToString(csv_iter));

@@ -413,11 +413,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 // temperature read at the start of Store.
                 foreach (double recalibratedValue in RecalibrateValues)
                 {
-                    double currRecalVal = (double)recalibratedValue;
                     Dictionary<string, string> currCase = new Dictionary<string, string>();
                     currCase.Add("Variables", Convert.ToString(csvRowNumber));
                     currCase.Add("Temperature", Convert.ToString(curr_temp));
-                    currCase.Add("Calibration Value", Convert.ToString(currRecalVal));
+                    currCase.Add("Calibration Value", Convert.ToString(recalibratedValue));
                     csvWriteOut.Add(currCase);
                     csvRowNumber++;
                 }
@@ -880,11 +879,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 List<Dictionary<string, string>> csvWriteOut = new List<Dictionary<string, string>>();
                 foreach (double recalibratedValue in RecalibrateValues)
                 {
-                    double currRecalVal = (double)recalibratedValue;
                     Dictionary<string, string> currCase = new Dictionary<string, string>();
                     currCase.Add("Variables", Convert.ToString(csvRowNumber));
                     currCase.Add("Temperature", Convert.ToString(curr_temp));
-                    currCase.Add("Calibration Value", Convert.ToString(currRecalVal));
+                    currCase.Add("Calibration Value", Convert.ToString(recalibratedValue));
                     csvWriteOut.Add(currCase);
                     csvRowNumber++;
                 }

@@ -28,7 +28,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     /// Summary description for Cannon20ModulatorEnvelopeTest.
     /// </summary>
     [DesignerCategory("Code")]
-    [CalTestAlgorithmAttribute((int)2700, "Source Modulator Envelope Tests", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
+    [CalTestAlgorithmAttribute(2700, "Source Modulator Envelope Tests", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
     public class Cannon20ModulatorEnvelopeTests : Cannon20M9430xSelfTestBase
     {
         public Cannon20ModulatorEnvelopeTests(System.ComponentModel.IContainer container)

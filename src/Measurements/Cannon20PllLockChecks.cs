@@ -28,7 +28,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     /// <summary>
     /// Summary description for Cannon20PLLLockchecks.
     /// </summary>
-    [CalTestAlgorithmAttribute((int)2200, "PLL Lock Check Self Test", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
+    [CalTestAlgorithmAttribute(2200, "PLL Lock Check Self Test", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
     [DesignerCategory("Code")]
     public class Cannon20PllLockChecks : Cannon20M9430xSelfTestBase
     {

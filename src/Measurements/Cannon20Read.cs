@@ -23,7 +23,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     /// Summary description for Cannon20LoopbackSrLatchTest_RdStrTest.
     /// </summary>
     [DesignerCategory("Code")]
-    [CalTestAlgorithmAttribute((int)3157, "Loopback Source Test(Latch) Read", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
+    [CalTestAlgorithmAttribute(3157, "Loopback Source Test(Latch) Read", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
     public class Cannon20LoopbackSrLatchTestsRead : Cannon20LoopbackSrLatchTests
     {
         /// <summary>
@@ -66,7 +66,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     /// <summary>
     /// Summary description for Cannon20LoopbackSrLatchTest_RdStrTest.
     /// </summary>
-    [CalTestAlgorithmAttribute((int)3156, "Loopback Source Test(Latch) Store", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
+    [CalTestAlgorithmAttribute(3156, "Loopback Source Test(Latch) Store", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
     [DesignerCategory("Code")]
     public class Cannon20LoopbackSrLatchTestsStore : Cannon20LoopbackSrLatchTests
     {

@@ -29,7 +29,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     /// Summary description for Cannon2200Rx_Spur_A_Test.
     /// </summary>
     [DesignerCategory("Code")]
-    [CalTestAlgorithmAttribute((int)3500, "Rx Spur Check Test", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
+    [CalTestAlgorithmAttribute(3500, "Rx Spur Check Test", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
     public class Cannon20RxSpurCheckTests : Cannon20M9430xSelfTestBase
     {
         public Cannon20RxSpurCheckTests(System.ComponentModel.IContainer container)

@@ -29,7 +29,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
     /// Summary description for Cannon20RxTriggerTest.
     /// </summary>
     [DesignerCategory("Code")]
-    [CalTestAlgorithmAttribute((int)3000, "Rx Trigger Tests", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
+    [CalTestAlgorithmAttribute(3000, "Rx Trigger Tests", OperationTypeEnum.ConstructorDriver, OperationRecoverTypeEnum.ReExecutable)]
     public class Cannon20RxTriggerTests : Cannon20M9430xSelfTestBase
     {
         public Cannon20RxTriggerTests(System.ComponentModel.IContainer container)

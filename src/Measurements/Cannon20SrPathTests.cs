@@ -320,11 +320,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 List<Dictionary<string, string>> GenericFileFormat = new List<Dictionary<string, string>>();
                 foreach (double m in cal_Const)
                 {
-                    double d = (double)m;
                     Dictionary<string, string> tempString = new Dictionary<string, string>();
                     tempString.Add("Variables", System.Convert.ToString(varIndex));
                     tempString.Add("Temperature", System.Convert.ToString(refPowerInstTemp));
-                    tempString.Add("Calibration Value", System.Convert.ToString(d));
+                    tempString.Add("Calibration Value", System.Convert.ToString(m));
                     GenericFileFormat.Add(tempString);
                     varIndex++;
                 }

@@ -447,7 +447,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
             foreach (double value in mHarmonic)
             {
-                f_value = (double)value;
+                f_value = value;
 
                 f_min = f_value - 5.0 * 1000000.0;
                 f_max = f_value + 5.0 * 1000000.0;

@@ -516,13 +516,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     List<Dictionary<string, string>> writeDatapoints = new List<Dictionary<string, string>>();
                     foreach (double result in measurementResults)
                     {
-                        double r = (double) result;
                         Dictionary<string, string> curVar = new Dictionary<string, string>();
                         // Rows are numbered from 1 in measurement order. The Read path does not
                         // check the numbers and matches rows by position only.
                         curVar.Add("Variables", Convert.ToString(count));
                         curVar.Add("Temperature", Convert.ToString(internalTemp));
-                        curVar.Add("Calibration Value", Convert.ToString(r));
+                        curVar.Add("Calibration Value", Convert.ToString(result));
                         writeDatapoints.Add(curVar);
                         count++;
                     }                    

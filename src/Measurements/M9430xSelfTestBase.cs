@@ -604,7 +604,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         {
             // Rounds the request up to an even dB value before splitting it between ATT9 and
             // ATT11; for example 7 becomes 8 and 8 stays 8.
-            int actualValue = Convert.ToInt32(Math.Ceiling((double)iValue / 2.0) * 2);
+            int actualValue = Convert.ToInt32(Math.Ceiling(iValue / 2.0) * 2);
             // Below 10 dB ATT9 is held at 0 and ATT11 carries the whole value; readDCAifAtt_P15
             // reads ATT11 back doubled, so 8 requested gives ATT9=0, ATT11=4 and a readback of 8.
             if (actualValue < 10)
@@ -962,7 +962,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                         spur[0] = Convert.ToDouble(trace[j]);
                         // The offset is measured from the center of the trace, in the same units
                         // as span.
-                        spur[1] = (double)(j - trace.Length / 2) / (double)trace.Length * (double)span;
+                        spur[1] = (double)(j - trace.Length / 2) / trace.Length * span;
                     }
                 }
             }
