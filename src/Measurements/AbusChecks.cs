@@ -80,7 +80,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
             // Stays true only if every measured row is within limits; an empty table leaves it
             // true and the test passes.
-            bool flag = true;
+            bool passFail = true;
 
             string filePath = ConfigurationService.WorkingDirectory + @"\csv\ABUS_VAL_CHK.xml";
             List<Dictionary<string, string>> readings = M9430xUtils.ReadGenericXMLDatapoints(filePath);
@@ -123,7 +123,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                   if ((currentResult > upperLimit) || (currentResult < lowerLimit))
                   {
                       testStatus = "FAIL";
-                      flag = false;
+                      passFail = false;
                   }
 
                   string comment = String.Format("Location(string);Port(string);Freq(double);Level(double);Abus_name(string)", new object[0]);
@@ -140,7 +140,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // row has run.
             if (AbortRequested)
                 Status = PrimaryOutcome.Canceled;
-            else if (!flag)
+            else if (!passFail)
                 Status = PrimaryOutcome.Fail;
             else
                 Status = PrimaryOutcome.Pass;

@@ -236,9 +236,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 {
                     tx1 = int.Parse(row["TransmitPort"]);
                     rx2 = int.Parse(row["ReceivePort"]);
-                    var t2f = double.Parse(row["Frequency(MHz)"]);
-                    var t2ll = double.Parse(row["Lower Limits"]);
-                    var t2ul = double.Parse(row["Upper Limits"]);
+                    var dFreq = double.Parse(row["Frequency(MHz)"]);
+                    var Meas_LL = double.Parse(row["Lower Limits"]);
+                    var Meas_UL = double.Parse(row["Upper Limits"]);
                     double calvalue = 0;
                     // These default delta limits of ±1 dB apply only outside Read mode, where
                     // deltas are not checked.
@@ -287,14 +287,14 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                     prev_loopbackstat = rx1;
                                     prev_rx2 = tx2;
                                 }
-                                Dut.Source.Frequency_MHz = t2f;
+                                Dut.Source.Frequency_MHz = dFreq;
                                 strSetAmplitude = string.Format("RFIO{0}_SourceAmp_RFIOAmp", rx1);
                                 // The amplitude latch name is built from the mapped port. For
                                 // example, rx1 = 2 gives "RFIO2_SourceAmp_RFIOAmp".
-                                SetAmplitudeCannon2_0(strSetAmplitude, t2f);
+                                SetAmplitudeCannon2_0(strSetAmplitude, dFreq);
                                 setIQAnalyzerReferenceLevel(0, "dBm");
                                 Dut.OperationComplete();
-                                Dut.Analyzer.Frequency_MHz = t2f;
+                                Dut.Analyzer.Frequency_MHz = dFreq;
                                 Dut.OperationComplete();
                                 // The analyzer uses a 10 MHz span and a 1 kHz resolution
                                 // bandwidth, centred on the source frequency. The marker peak is
@@ -316,20 +316,20 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                 aifAtt = readDCAifAtt_P15();
 
                                 str_msg = "{0,-10}{1,-10}{2,-10:F2}{3,-10:F2}| ";
-                                str_msg = string.Format(str_msg, tx1, rx2, t2f, aifAtt);
+                                str_msg = string.Format(str_msg, tx1, rx2, dFreq, aifAtt);
 
 
 
                                 if (TestOP == null || TestOP == "Store")
                                 {
                                     // Both limits are inclusive.
-                                    if (temp >= t2ll && temp <= t2ul)
+                                    if (temp >= Meas_LL && temp <= Meas_UL)
                                     {
-                                        str_msg = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  ", str_msg, temp, t2ll, t2ul);
+                                        str_msg = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  ", str_msg, temp, Meas_LL, Meas_UL);
                                     }
                                     else
                                     {
-                                        str_msg = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", str_msg, temp, t2ll, t2ul);
+                                        str_msg = string.Format("{0}{1,-10:F3}{2,-10}{3,-10}  FAIL", str_msg, temp, Meas_LL, Meas_UL);
                                         Status = PrimaryOutcome.Fail;
                                     }
                                 }
@@ -347,7 +347,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
                                 infostr = string.Format("Transmit Port(string);Receive Port(string);Frequency(double);AIFATT(double)");
 
-                                infostr = string.Format("{0};{1};{2:F2};{3:F2}", tx1, rx2, t2f, aifAtt);
+                                infostr = string.Format("{0};{1};{2:F2};{3:F2}", tx1, rx2, dFreq, aifAtt);
 
                                 #region Log Results
 
@@ -356,8 +356,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                 {
                                     // Each row's status is reported with its ports, frequency and
                                     // AIF attenuation as the condition key.
-                                    bool limit4 = MiscUtils.CheckLimits(temp, t2ll, t2ul);
-                                    StatusService.UpdateConditionStatus(this, infostr, temp, t2ul, t2ll,
+                                    bool limit4 = MiscUtils.CheckLimits(temp, Meas_LL, Meas_UL);
+                                    StatusService.UpdateConditionStatus(this, infostr, temp, Meas_UL, Meas_LL,
                                      limit4 ? CalTestStatusEnum.Pass : CalTestStatusEnum.Fail);
                                 }
                                 else

@@ -79,7 +79,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         public override PrimaryOutcome UserRun(object[] vars)
         {
             Status = PrimaryOutcome.Ok;
-            bool EnvelopeTesti = true;
+            bool passFail = true;
 
             string CSVName = ConfigurationService.WorkingDirectory + @"\csv\" + @"\SelfTestCannon20\ModulatorEnvelopeTest.xml";
             List<Dictionary<string, string>> TestItems = M9430xUtils.ReadGenericXMLDatapoints(CSVName);
@@ -140,7 +140,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     if (Result < LowerLimits || Result > UpperLimits)
                     {
                         TestResult = "FAIL";
-                        EnvelopeTesti = false;
+                        passFail = false;
                     }
 
                     #region report a measurement
@@ -168,7 +168,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             // Abort takes priority over a failure already recorded.
             if (AbortRequested)
                 Status = PrimaryOutcome.Aborted;
-            else if (EnvelopeTesti == false)
+            else if (passFail == false)
                 Status = PrimaryOutcome.Fail;
             else
                 Status = PrimaryOutcome.Pass;

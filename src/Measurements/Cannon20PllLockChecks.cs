@@ -78,7 +78,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         public override PrimaryOutcome UserRun(object[] vars)
         {
             Status = PrimaryOutcome.Ok;
-            bool PLLTesti = true;
+            bool passFail = true;
             double freqSet;
             double ErrFreq;
             // Fixed window around zero used only to turn the failing frequency into a limit check.
@@ -162,7 +162,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     if (PLLTest == false)
                     {
                         TestResult = "FAIL";
-                        PLLTesti = false;
+                        passFail = false;
                     }
 
                     #region report a measurement
@@ -190,7 +190,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
             if (AbortRequested)
                 Status = PrimaryOutcome.Aborted;
-            else if (PLLTesti == false)
+            else if (passFail == false)
                 Status = PrimaryOutcome.Fail;
             else
                 Status = PrimaryOutcome.Pass;

@@ -131,12 +131,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 modulePath = modulePath + tempPath[i] +'\\';
             }
             // prepare headers
-            string sMm = this.Dut.GetHeaderInfo(142); // Read header info from Dut
+            string header = this.Dut.GetHeaderInfo(142); // Read header info from Dut
 
-            string[] fMM = sMm.Split(',');
+            string[] headerinfo = header.Split(',');
             // The third comma-separated header field becomes the file name suffix, so the header
             // text must contain at least three fields.
-            string filePathAppendix = string.Format("{0}{1}{2}", modulePath, "csv\\SelfTestCalibrationValues_SrPathTest506_", fMM[2]);
+            string filePathAppendix = string.Format("{0}{1}{2}", modulePath, "csv\\SelfTestCalibrationValues_SrPathTest506_", headerinfo[2]);
             // Prepare To Read/Write Files
             StreamReader f1 = null;
             StreamWriter f2 = null;

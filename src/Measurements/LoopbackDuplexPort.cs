@@ -83,19 +83,19 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
       public override PrimaryOutcome UserRun(object[] vars)
       {
          Status = default(PrimaryOutcome);
-         bool res = true;
+         bool overall = true;
          // 999 holds until a "Reference" point runs; a relative point that comes before any
          // reference is measured against 999.
          double reference = 999;
 
          // Model M9431A uses the four-port duplex point list; every other model uses the standard
          // list.
-         bool is43mod = Dut.ModelNumber == "M9431A";
+         bool isFourDTransverter = Dut.ModelNumber == "M9431A";
 
-         string cv = null;
+         string OpSetting = null;
          if (vars != null)
-            cv = vars[0].ToString();
-         if (cv != "Read" && cv != "Store") cv = null;
+            OpSetting = vars[0].ToString();
+         if (OpSetting != "Read" && OpSetting != "Store") OpSetting = null;
 
          // OK, Here is the Plan:
          //
@@ -146,7 +146,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 
          // get the "default values" or cal point definitions from a long list.
          string filename;
-         if (is43mod)
+         if (isFourDTransverter)
          {
             filename = ConfigurationService.WorkingDirectory + "\\csv\\" + "LoopbackDuplexTest4FD" + ".xml";
          }
@@ -161,7 +161,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
          #endregion
 
          // pull everything from the csv file
-         if ((cv == null) || (cv == "Store"))
+         if ((OpSetting == null) || (OpSetting == "Store"))
          {
             LogVerbosityEnum logVerbosity;
             logVerbosity = LogVerbosityEnum.None;
@@ -175,7 +175,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                                                                      "Lower",
                                                                      "Upper",
                                                                      "Status"));
-            if (cv == "Store")
+            if (OpSetting == "Store")
             {
                // Save temperature in line one of file.
                temperature = Dut.ReadAbus("Source_TEMP_RFIO", 1);
@@ -240,7 +240,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             double lowerDelta = -1;
 
             // Without Read mode the deltas stay at +/-1 dB, but they are only used in Read mode.
-            if ((cv == "Read"))
+            if ((OpSetting == "Read"))
             {
                if (!SkipStatus)
                   oldCalLvl = Convert.ToDouble(Meas2Cal[count]);
@@ -331,13 +331,13 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                // In Read mode this adds after the loaded values; nothing is written from the list
                // in that mode.
                Meas2Cal.Add(measRaw);
-               if (cv == null || cv == "Store")
+               if (OpSetting == null || OpSetting == "Store")
                {
                   if (measRaw < lower  || measRaw > upper)
                   {
                      //measurement failed.
                      testStatus = "FAIL";
-                     res = false;
+                     overall = false;
                   }
                }
                else //  should only be "Read" mode here
@@ -348,7 +348,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                   if ((calValue > upperDelta) || (calValue < lowerDelta))
                   {
                      testStatus = "FAIL";
-                     res = false;
+                     overall = false;
                   }
                }
 
@@ -356,7 +356,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                String s_condition = String.Format("Location(string);Loopback(string);Mode(string);Freq(double);Level(double)");
                s_condition = String.Format("{0};{1};{2};{3};{4}", location, LoopbackMode, mode, F, L);
 
-               if ((cv == null) || (cv == "Store"))
+               if ((OpSetting == null) || (OpSetting == "Store"))
                {
                   Boolean successFlag = MiscUtils.CheckLimits(measRaw, lower, upper);
                   StatusService.UpdateConditionStatus(this, s_condition, measRaw, upper, lower,
@@ -374,7 +374,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
          } // Cal points for the current mode are finished.
          
          // store mode - dump the cal data points out to file
-         if (cv == "Store")
+         if (OpSetting == "Store")
          {
             int i = 1;
             List<Dictionary<string, string>> calPoints = new List<Dictionary<string, string>>();
@@ -402,7 +402,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
          // An abort request takes precedence over failed points when the outcome is reported.
          if (AbortRequested)
             Status =PrimaryOutcome.AbortRequested;
-         else if (!res)
+         else if (!overall)
             Status = PrimaryOutcome.Failed;
          else
             Status = PrimaryOutcome.Passed;

@@ -203,13 +203,13 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             }
            
 
-            string readPorts = this.Dut.GetHeaderInfo(142); //get the model number from the DUT
-            string[] partNumber = readPorts.Split(',');
+            string header = this.Dut.GetHeaderInfo(142); //get the header info from the DUT
+            string[] headerinfo = header.Split(',');
 
             // File name is the assembly's folder, a csv subfolder and the third comma field of the
             // header, so the header must hold at least three fields. Store and Read use the same
             // name, so a Read only finds the values a Store wrote for that same field.
-            string csvFileName1 = String.Format(@"{0}csv\SelfTestCalibrationValues_LoopbackExternal1606_{1}.csv", curAppPath, (partNumber[2]));
+            string csvFileName1 = String.Format(@"{0}csv\SelfTestCalibrationValues_LoopbackExternal1606_{1}.csv", curAppPath, (headerinfo[2]));
             System.IO.StreamReader sr = null;
             System.IO.StreamWriter sw = null;
             int calDataCounter = 0;

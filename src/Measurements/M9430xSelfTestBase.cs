@@ -368,8 +368,8 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 		{
 			// Column names come from the first row's key order. An empty list throws. A later row
 			// missing any of those keys throws KeyNotFoundException.
-			int num = data[0].Count;
-			string[] columnNames = new string[num];
+			int columnCount = data[0].Count;
+			string[] columnNames = new string[columnCount];
 			int j = 0;
 
 			//write the header
@@ -381,7 +381,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 			j = 0;
 
 			// write the names to the file
-			for (j = 0; j < num; j++)
+			for (j = 0; j < columnCount; j++)
 				sw.Write("{0},", columnNames[j]);
 			sw.WriteLine();
 
@@ -391,7 +391,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
 			{
 				j = 0;
 
-				for (j = 0; j < num; j++)
+				for (j = 0; j < columnCount; j++)
 					sw.Write("{0},", row[columnNames[j]]);
 				sw.WriteLine();
 
@@ -1224,20 +1224,20 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             iAmp9 = mStatusTable[sChannel][0].iAmp9;
             dDACScaling = mStatusTable[sChannel][0].dDACScaling;
 
-            int num = mStatusTable[sChannel].Count;
+            int rowCount = mStatusTable[sChannel].Count;
 
             // Frequencies at or above the last row's frequency clamp to the last row.
-            if (dFreq >= mStatusTable[sChannel][num - 1].dFreq)
+            if (dFreq >= mStatusTable[sChannel][rowCount - 1].dFreq)
             {
-                dATT1 = mStatusTable[sChannel][num - 1].dATT1;
-                dATT2 = mStatusTable[sChannel][num - 1].dATT2;
-                dATT3 = mStatusTable[sChannel][num - 1].dATT3;
-                dATT4 = mStatusTable[sChannel][num - 1].dATT4;
-                dATT5 = mStatusTable[sChannel][num - 1].dATT5;
-                dATT6 = mStatusTable[sChannel][num - 1].dATT6;
-                iAmp7 = mStatusTable[sChannel][num - 1].iAmp7;
-                iAmp9 = mStatusTable[sChannel][num - 1].iAmp9;
-                dDACScaling = mStatusTable[sChannel][num - 1].dDACScaling;
+                dATT1 = mStatusTable[sChannel][rowCount - 1].dATT1;
+                dATT2 = mStatusTable[sChannel][rowCount - 1].dATT2;
+                dATT3 = mStatusTable[sChannel][rowCount - 1].dATT3;
+                dATT4 = mStatusTable[sChannel][rowCount - 1].dATT4;
+                dATT5 = mStatusTable[sChannel][rowCount - 1].dATT5;
+                dATT6 = mStatusTable[sChannel][rowCount - 1].dATT6;
+                iAmp7 = mStatusTable[sChannel][rowCount - 1].iAmp7;
+                iAmp9 = mStatusTable[sChannel][rowCount - 1].iAmp9;
+                dDACScaling = mStatusTable[sChannel][rowCount - 1].dDACScaling;
             }
             else if (dFreq < mStatusTable[sChannel][0].dFreq)
             {
@@ -1256,7 +1256,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 // Assumes rows are sorted by ascending frequency. The row at or below dFreq is
                 // used, with no interpolation; with rows at 100 and 200 MHz, a request for 150 MHz
                 // takes the 100 MHz row.
-                for (int i = 1; i < num; i++)
+                for (int i = 1; i < rowCount; i++)
                 {
                     if (dFreq >= mStatusTable[sChannel][i - 1].dFreq && dFreq < mStatusTable[sChannel][i].dFreq)
                     {

@@ -47,14 +47,14 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 string key, value;
                 for (int i = 0; i < keyList.Count; i++)
                 {
-                    Dictionary<string, string> foo = new Dictionary<string, string>();
+                    Dictionary<string, string> row = new Dictionary<string, string>();
                     key = keyList[i].ToString();
                     for (int j = 0; j < fields.Count; j++)
                     {
                         data.GetData(key, fields[j], out value);
-                        foo.Add(fields[j], value);
+                        row.Add(fields[j], value);
                     }
-                    wholefile.Add(foo);
+                    wholefile.Add(row);
                 }
 
                 // write the xml file
@@ -105,7 +105,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         {
             List<Dictionary<string, string>> listOfDicts = new List<Dictionary<string, string>>();
 
-            bool FileBaddie = false;
+            bool endOfFile = false;
             // The first line is the header; column 0 is the datapoint name and is never stored as
             // a field.
             string TopLine = DatapointFile.ReadLine();
@@ -135,9 +135,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 }
                 else
                 {
-                    FileBaddie = true;
+                    endOfFile = true;
                 }
-            } while (!FileBaddie);
+            } while (!endOfFile);
 
             return listOfDicts;
         }
@@ -148,7 +148,7 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         public static List<Dictionary<string, string>> ReadGenericXMLDatapoints(string xmlfilepath)
         {
             List<Dictionary<string, string>> listOfDicts = new List<Dictionary<string, string>>();
-            bool FileBaddie = true;
+            bool rootFound = true;
 
             using (FileStream xmlfilestream = File.Open(xmlfilepath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
@@ -156,10 +156,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                 settings.IgnoreWhitespace = true;
                 XmlReader reader = XmlReader.Create(xmlfilestream, settings);
 
-                // Despite its name, FileBaddie is true when the root was found; with no DatapointsRoot
-                // the method throws below.
-                if (reader.LocalName != "DatapointsRoot") FileBaddie = reader.ReadToFollowing("DatapointsRoot");
-                if (FileBaddie)
+                // rootFound turns false only when there is no DatapointsRoot; the method then
+                // throws below.
+                if (reader.LocalName != "DatapointsRoot") rootFound = reader.ReadToFollowing("DatapointsRoot");
+                if (rootFound)
                 {
                     // A table with no rows is written as an empty root, <DatapointsRoot />.
                     bool IsEmpty = reader.IsEmptyElement;
@@ -322,18 +322,17 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
         {
             List<T> items = new List<T>();
             T item;
-            // Here too FileBaddie is true on success; it only turns false when the List element
-            // cannot be found.
-            bool FileBaddie = true;
+            // listFound turns false only when the List element cannot be found.
+            bool listFound = true;
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             string ItemName = typeof(T).Name;
 
             // Put all the items in a root element List.<T.Name>
             if (reader.LocalName != "List." + ItemName)
             {
-                FileBaddie = reader.ReadToFollowing("List." + ItemName);
+                listFound = reader.ReadToFollowing("List." + ItemName);
             }
-            if (!FileBaddie)
+            if (!listFound)
             {
                 throw new Exception("Unable to find XML tag for list of " + ItemName + "s: List." + ItemName);
             }
