@@ -254,12 +254,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     Dictionary<string, string> testPoint = currCase;
                     RecalibrateValues.Add(Convert.ToDouble(testPoint["Calibration Value"]));
                 }
-                double deltaTemp = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0.0, 0.0);
+                double tempReading = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0.0, 0.0);
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL,
-                    string.Format("Temperature offset from calibration = {0} deg C", (deltaTemp - curr_temp)));
+                    string.Format("Temperature offset from calibration = {0} deg C", (tempReading - curr_temp)));
                 // A drift above 3 deg C only logs a warning; it never changes the pass or fail
                 // result.
-                if (Math.Abs(deltaTemp - curr_temp) > 3) LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL,
+                if (Math.Abs(tempReading - curr_temp) > 3) LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL,
                     string.Format("WARNING: Large Temperature Offset, Make sure system has been warmed up"));
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL, string.Format(
                     "{0,10},{1,8}, {2,10}, {3,5}, {4,5}, {5,5}, {6,5}, {7,5}, {8,5}," +
@@ -740,10 +740,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     Dictionary<string, string> testPoint = currCase;
                     RecalibrateValues.Add(Convert.ToDouble(testPoint["Calibration Value"]));
                 }
-                double deltaTemp = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0.0, 0.0);
+                double tempReading = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0.0, 0.0);
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL,
-                    string.Format("Temperature offset from calibration = {0} deg C", (deltaTemp - curr_temp)));
-                if (Math.Abs(deltaTemp - curr_temp) > 3) LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL,
+                    string.Format("Temperature offset from calibration = {0} deg C", (tempReading - curr_temp)));
+                if (Math.Abs(tempReading - curr_temp) > 3) LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL,
                     string.Format("WARNING: Large Temperature Offset, Make sure system has been warmed up"));
                 LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.NORMAL, string.Format(
                     "{0,20},{1,8}, {2,15}, {3,10}, {4,10}, {5,10}, {6,10}, {7,10}, {8,10}," +

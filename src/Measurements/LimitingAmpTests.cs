@@ -176,10 +176,10 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                     CalValues.Add(Convert.ToDouble(g["Calibration Value"]));
                 }
 
-                double deltatemp = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0, 0);
+                double tempReading = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0, 0);
 
-                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, string.Format("Temperature offset from calibration = {0} deg C", deltatemp - mtemp));
-                if (Math.Abs(deltatemp - mtemp) > 3) LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, string.Format("WARNING: Large Temperature Offset, Make sure system has been warmed up"));
+                LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, string.Format("Temperature offset from calibration = {0} deg C", tempReading - mtemp));
+                if (Math.Abs(tempReading - mtemp) > 3) LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Low, string.Format("WARNING: Large Temperature Offset, Make sure system has been warmed up"));
 
 
                 // Print test results header to file

@@ -217,9 +217,9 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
             List<double> measurementResults = new List<double>();
             List<Dictionary<string, string>> csvMeasuredResults;
 
-            double meas1, internalTemp;
+            double tempReading, internalTemp;
             internalTemp = 0;
-            meas1 = 0;
+            tempReading = 0;
         #endregion read/create calibration datafile
 
             string filePath;
@@ -282,12 +282,12 @@ namespace Agilent.CalTest.Modules.M9430xSelfTest.Measurements
                             // calDataCounter counts from 0.
                             measurementResults.Add(Convert.ToDouble(curResult["Calibration Value"]));
                         }
-                        meas1 = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0, 0);
-                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Critical, String.Format("Temperature offset from calibration = {0} deg C", (meas1 - internalTemp)));
+                        tempReading = Dut.ReadAbus("Source_TEMP_RFIO", 1, 0, 0);
+                        LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Critical, String.Format("Temperature offset from calibration = {0} deg C", (tempReading - internalTemp)));
                         // A drift of more than 3 deg C either way only logs a warning and never
                         // fails the test. For example, 41.5 now against 37.0 stored gives 4.5 and
                         // a warning.
-                        if (Math.Abs(meas1 - internalTemp) > 3)
+                        if (Math.Abs(tempReading - internalTemp) > 3)
                             LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Critical, String.Format("WARNING: Large Temperature Offset, Make sure system has been warmed up"));
                         sMsg = String.Format("{0,-10}{1,-10}{2,-10}{3,-10}{4,-10}{5,-10}| {6}", "Transmit", "Receive", "Frequency", "AIFATT", "Mix", "NF", "Delta      LL      UL         Result");
                         LoggingUtils.WriteTextBasedOnVerbosity(LogVerbosityEnum.Critical, sMsg);
